@@ -1,0 +1,11 @@
+namespace UI.Core.Communication.Commands.BluetoothControlCommands
+{
+    public enum BtPair
+    {
+        GetPairingStatus,
+
+        StartPairingByAddress,
+
+        EnterPin,
+    }
+}

@@ -1,0 +1,11 @@
+namespace UI.Core.Communication.Models
+{
+    public enum TstCurrentAction
+    {
+        None,
+        Connecting,
+        Updating,
+        Unlocking,
+        SettingPassword
+    }
+}

@@ -1,0 +1,8 @@
+namespace UI.Core.Communication.Models
+{
+    public enum TstStatus
+    {
+        Unlocked,
+        Locked,
+    }
+}

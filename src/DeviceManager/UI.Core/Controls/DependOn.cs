@@ -1,0 +1,8 @@
+namespace UI.Core.Controls
+{
+    public enum DependOn
+    {
+        Configuration,
+        Device
+    }
+}

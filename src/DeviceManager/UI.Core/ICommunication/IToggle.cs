@@ -1,0 +1,12 @@
+using Configurator.Shared.Functional;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace UI.Core
+{
+    public interface IToggle
+    {
+        Task<Result> ToggleOnDout(int id, CancellationToken cancellationToken);
+        Task<Result> ToggleOffDout(int id, CancellationToken cancellationToken);
+    }
+}

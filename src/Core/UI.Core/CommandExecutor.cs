@@ -10,11 +10,11 @@ using Configurator.Shared.Functional;
 using FMB.Portation;
 using NLog;
 using SerialPortWrapper;
-using Teltonika.Firmware;
-using Teltonika.Firmware.BlueNrg;
-using Teltonika.FirmwareUpdater;
-using Teltonika.FirmwareUpdater.Events;
-using Teltonika.Wpf.Localization;
+using Jalterex.Firmware;
+using Jalterex.Firmware.BlueNrg;
+using Jalterex.FirmwareUpdater;
+using Jalterex.FirmwareUpdater.Events;
+using Jalterex.Wpf.Localization;
 using UI.Core.Communication;
 using UI.Core.Communication.ConnectionManagers;
 using UI.Core.Communication.Events;
@@ -373,7 +373,7 @@ namespace UI.Core
 
                 IPort port = PortFactory.Default.Create(address, DeviceType.Fmb);
 
-                Teltonika.FirmwareUpdater.Device deviceInfo;
+                Jalterex.FirmwareUpdater.Device deviceInfo;
                 try
                 {
                     deviceInfo = await DeviceInfoAsyncOperator.DeviceInfoAsync(port, -1, cancellationToken).ConfigureAwait(false);

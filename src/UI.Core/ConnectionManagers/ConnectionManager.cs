@@ -9,16 +9,14 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Configurator.Shared.Functional;
-using InTheHand.Net.Sockets;
 using UI.Core.Communication.Commands;
-using UI.Core.Communication.Commands.AdvancedCommands;
 using UI.Core.Communication.Interfaces;
 using UI.Core.Communication.Models.FileManagement;
 using UI.Core.Communication.Responses.AdvancedResponses;
 using UI.Core.Communication.Responses.AdvancedResponses.Parsers;
 using UI.Core.Helpers;
 using UI.Core.Helpers.Enums;
-using UI.Core.Helpers.Enums.AdvancedCommand;
+using static UI.Core.Helpers.Enums.AdvancedCommand;
 using UI.Core.Helpers.Enums.FileManagement;
 
 namespace UI.Core.Communication.ConnectionManagers
@@ -96,7 +94,7 @@ namespace UI.Core.Communication.ConnectionManagers
                     .ToResult("Invalid command");
 
                 var additionalResponsesCountResult = await Link.WriteAsync(command.Value, cancellationToken)
-                    .OnSuccess(() => AdvancedReadInternal(command.Value, ResponseId.Timeout, cancellationToken))
+                    .OnSuccess(() => AdvancedReadInternal(command.Value, ResponseId.Ack, cancellationToken))
                     .OnSuccess(response => response.ToAdditionalResponsesCount(ResponseId.Ack))
                     .ConfigureAwait(false);
 

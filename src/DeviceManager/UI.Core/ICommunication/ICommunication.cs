@@ -9,7 +9,6 @@ using UI.Core.Communication;
 using UI.Core.Communication.Models;
 using UI.Core.Conventions;
 using UI.Core.Helpers.Enums;
-using UI.Core.Models;
 using ConnectionType = SerialPortWrapper.ConnectionType;
 using System.IO;
 

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using UI.Core.Communication.Responses.AdvancedResponses;
 using UI.Core.Conventions;
 using UI.Core.Helpers.Enums;
-using UI.Core.Models;
 
 namespace UI.Core
 {

@@ -17,6 +17,7 @@ using UI.Core.Helpers;
 using UI.Core.Helpers.Enums;
 using UI.Core.Helpers.Extensions;
 using ILink = SerialPortWrapper.ILink;
+using AdvancedCommand = UI.Core.Helpers.Enums.AdvancedCommand;
 
 namespace UI.Core.Communication.ConnectionManagers
 {
@@ -120,7 +121,7 @@ namespace UI.Core.Communication.ConnectionManagers
 
         public async Task<Result> UnlockSimCard(string lockCode, CancellationToken cancellationToken)
         {
-            var unlockCodeBytes = Converters.StringToByteArray(lockCode);
+            var unlockCodeBytes = Helpers.Converters.StringToByteArray(lockCode);
             if (unlockCodeBytes == null)
             {
                 Log.Error("Unable to convert lockCode to byte array");
@@ -308,17 +309,17 @@ namespace UI.Core.Communication.ConnectionManagers
             }
         }
 
-        private Task<Result<AdvancedResponse>> AdvancedReadInternal(AdvancedCommand command, CancellationToken cancellationToken)
+        private Task<Result<AdvancedResponse>> AdvancedReadInternal(Commands.AdvancedCommands.AdvancedCommand command, CancellationToken cancellationToken)
         {
             return this.AdvancedReadInternal(command, command.ExpectedResponseId, cancellationToken);
         }
 
-        private Task<Result<AdvancedResponse>> AdvancedReadInternal(AdvancedCommand command, AdvancedCommand.ResponseId expected, CancellationToken cancellationToken)
+        private Task<Result<AdvancedResponse>> AdvancedReadInternal(Commands.AdvancedCommands.AdvancedCommand command, AdvancedCommand.ResponseId expected, CancellationToken cancellationToken)
         {
             return this.AdvancedReadInternal(command, new[] { expected }, cancellationToken);
         }
 
-        private Task<Result<AdvancedResponse>> AdvancedReadInternal(AdvancedCommand command, AdvancedCommand.ResponseId[] expected, CancellationToken cancellationToken)
+        private Task<Result<AdvancedResponse>> AdvancedReadInternal(Commands.AdvancedCommands.AdvancedCommand command, AdvancedCommand.ResponseId[] expected, CancellationToken cancellationToken)
         {
             var actualTimeout = command.TimeoutOverride > 0 ? command.TimeoutOverride : this.Timeout;
             var failureMessage = expected[0].ToString() == AdvancedCommand.ResponseId.Ack.ToString("G") ? "Failed to read records." : "Failed to get " + string.Join(",", expected);

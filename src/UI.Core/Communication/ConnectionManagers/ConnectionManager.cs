@@ -14,14 +14,10 @@ using UI.Core.Communication.Commands.AdvancedCommands;
 using UI.Core.Communication.Commands.StoreConfiguration;
 using UI.Core.Communication.DeviceExceptionalFeatures;
 using UI.Core.Communication.ResponseHandlers;
-using UI.Core.Communication.ResponseValues;
-using UI.Core.Communication.ResponseValues.KeywordInfo;
-using UI.Core.Communication.ResponseValues.SimOperationInfo;
 using UI.Core.Conventions;
-using UI.Core.Extensions;
 using UI.Core.Helpers;
 using Configurator.Shared.Helpers;
-using Teltonika.Firmware;
+using Jalterex.Firmware;
 using UI.Core.Communication.Commands.KeywordCommands;
 using UI.Core.Communication.Responses;
 
@@ -84,7 +80,7 @@ namespace UI.Core.Communication.ConnectionManagers
             return Link.WriteAsync(InfoCommand.Default, cancellationToken)
                .OnSuccess(() => ResultTimeoutExtension.ExecuteWithTimeout(token => Link.ReadAsync(token), Timeout, "Info command timed out", cancellationToken)
                        .ToResult("Not connected"))
-               .OnSuccess(infoResponse => ParseDeviceInfo(infoResponse).ToResult("Failed to get info"));
+               .OnSuccess(infoResponse => GetDeviceInfo(infoResponse).ToResult("Failed to get info"));
         }
 
         public async Task<Result<DeviceInfo>> GetDeviceInfoFromPort(string target, CancellationToken cancellationToken)
@@ -166,7 +162,7 @@ namespace UI.Core.Communication.ConnectionManagers
                         .OnSuccess(() =>
                             ResultTimeoutExtension.ExecuteWithTimeout(token => Link.ReadAsync(token), 10000, "Asset command timed out", cancellationToken)
                                 .ToResult("Not connected"))
-                        .OnSuccess(infoResponse => ParseAssetInfo(infoResponse).ToResult("Failed to get asset info"));
+                        .OnSuccess(infoResponse => GetBleInfo(infoResponse).ToResult("Failed to get asset info"));
                     deviceInfo.Value.BlueFirmwareVersion = assetInfo.Value;
                 }
             }
@@ -250,7 +246,7 @@ namespace UI.Core.Communication.ConnectionManagers
                 {
                     var deviceParameters = await Link.WriteAsync(ReadConfigurationCommand.Default, cancellationToken)
                         .OnSuccess(() => ResultTimeoutExtension.ExecuteWithTimeout(token => Link.ReadAsync(token, new byte[] { 23, 28, 20, 0, (byte)KeyCode.Enter }), timeoutOverride, "Read configuration timeout", cancellationToken).ToResult("Failed to read configuration"))
-                        .OnSuccess(response => ParseParameters(response).ToResult("Error while parsing parameters"))
+                        .OnSuccess(response => GetResponseValues(response).ToResult("Error while parsing parameters"))
                         .ConfigureAwait(false);
 
                     if (deviceParameters.IsSuccess)
@@ -283,7 +279,7 @@ namespace UI.Core.Communication.ConnectionManagers
                     var setParametersResult = await Link.WriteAsync(command, cancellationToken)
                         .OnSuccess(() => ResultTimeoutExtension.ExecuteWithTimeout(token => Link.ReadAsync(token), Timeout, "SETPARAM_RESULT timeout.", cancellationToken)
                             .ToResult("SETPARAM_RESULT timeout."))
-                        .OnSuccess(response => ParseSetParametersResult(response))
+                        .OnSuccess(response => GetOperationResult(response))
                         .OnSuccess(paramCount =>
                         {
                             Log.Debug("StoreConfiguration ParamCount expected: {0}, actual: {1}", command.ParameterCount, paramCount);
@@ -329,7 +325,7 @@ namespace UI.Core.Communication.ConnectionManagers
                 return await Link.WriteAsync(command, cancellationToken)
                             .OnSuccess(() => Link.ReadAsync(cancellationToken)
                             .ToResult("Failed to get response"))
-                            .OnSuccess(response => ParseSimOperationInfo(response))
+                            .OnSuccess(response => GetSimOperationInfo(response))
                             .ToResult("Failed to get response")
                             .ConfigureAwait(false);
             }

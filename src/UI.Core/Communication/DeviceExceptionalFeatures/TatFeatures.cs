@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using SerialPortWrapper;
-using UI.Core.Communication.DeviceExceptionalFeatures.Interface;
-using UI.Core.Communication.DeviceInfo;
 
 namespace UI.Core.Communication.DeviceExceptionalFeatures
 {

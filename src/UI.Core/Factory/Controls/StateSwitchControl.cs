@@ -10,6 +10,7 @@ using Configuration.Generator.Shared.XmlModels;
 using UI.Core.Factory.DynamicProperties;
 using UI.Core.Helpers.Types;
 using UI.Core.Localization;
+using TypeConverter = UI.Core.Helpers.Types.TypeConverter;
 
 #pragma warning disable SA1313
 #pragma warning disable SA1204

@@ -55,7 +55,7 @@ namespace UI.Core.Factory.Controls
                         return;
                     }
 
-                    var byteMask = Converters.StringToByteArray(mask);
+                    var byteMask = Helpers.Converters.StringToByteArray(mask);
                     if (BitConverter.IsLittleEndian)
                     {
                         byteMask = byteMask.Reverse().ToArray();

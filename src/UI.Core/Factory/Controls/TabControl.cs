@@ -1,7 +1,6 @@
 using System.Collections.ObjectModel;
 using Configuration.Generator.Conventions;
 using Configuration.Generator.Shared.XmlModels;
-using Configuration.Generator.Shared.XmlModels.Tabs;
 using UI.Core.Factory.Dependencies;
 using UI.Core.Services;
 using WPF.Base;

@@ -9,7 +9,7 @@ using UI.Core.Communication.Commands.BluetoothControlCommands;
 using UI.Core.Communication.Interfaces;
 using UI.Core.Communication.Responses.AdvancedResponses;
 using UI.Core.Communication.Responses.AdvancedResponses.Parsers;
-using UI.Core.Helpers.Enums.AdvancedCommand;
+using static UI.Core.Helpers.Enums.AdvancedCommand;
 
 namespace UI.Core.Communication.ConnectionManagers
 {
@@ -250,7 +250,7 @@ namespace UI.Core.Communication.ConnectionManagers
                 for (int i = 0; i < additionalResponsesCount.Value; i++)
                 {
                     await AdvancedReadInternal(command.Value, cancellationToken)
-                        .OnSuccess(response => ParseBleDevicesResponse(response))
+                        .OnSuccess(response => GetBleAdvertiseInfo(response))
                         .OnSuccess(values => responseValues.AddRange(values))
                         .ConfigureAwait(false);
                 }

@@ -196,7 +196,7 @@ namespace UI.Core.Communication.ConnectionManagers
             var bytes = new byte[bytesToTake];
 
             Array.Copy(fileBytes, requestedDataOffSet, bytes, 0, bytesToTake);
-            return SendPacketToDevice(packetId, bytes, cancellationToken);
+            return SendPacketToDevice(IPAddress.HostToNetworkOrder(packetId), bytes, cancellationToken);
         }
         
         public async Task<Result<DownloadItem>> DownloadFileFromPath(string filePath, CancellationToken cancellationToken, bool shouldReceiveAdditionalResponses = false)

@@ -10,7 +10,7 @@ using UI.Core.Communication.Commands;
 using UI.Core.Communication.Interfaces;
 using UI.Core.Communication.Responses;
 using UI.Core.Communication.Responses.AdvancedResponses;
-using UI.Core.Helpers.Enums.AdvancedCommand;
+using static UI.Core.Helpers.Enums.AdvancedCommand;
 
 namespace UI.Core.Communication.ConnectionManagers
 {

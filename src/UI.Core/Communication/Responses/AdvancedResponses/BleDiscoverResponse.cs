@@ -8,11 +8,11 @@ namespace UI.Core.Communication.Responses.AdvancedResponses
     {
         private static readonly NLog.Logger Log = NLog.LogManager.GetCurrentClassLogger();
 
-        public static List<ResponseValue> GetValues(AdvancedResponse response)
+        public static List<ResponseValue> GetValues(AdvancedResponse response, int start = 1)
         {
             var list = new List<ResponseValue>();
 
-            var currentIndex = 1;  // index value 0 is sensor count in response
+            var currentIndex = start;  // index value 0 is sensor count in response
             var payload = response.Payload;
             var payloadLength = response.PayloadLength;
             

@@ -6,7 +6,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using Configurator.Shared.Functional;
-using Configurator.Shared.Extensions;
 using UI.Core.Helpers;
 using UI.Core.Helpers.Writers;
 using UI.Core.Conventions;
@@ -15,12 +14,6 @@ using UI.Core.Communication.Commands.AdvancedCommands;
 using UI.Core.Communication.Responses;
 using UI.Core.Communication.Responses.AdvancedResponses;
 using UI.Core.Communication.Commands.StoreConfiguration;
-using UI.Core.Communication.Commands.ReadProperties;
-using UI.Core.Communication.Commands.WriteProperties;
-using UI.Core.Communication.Commands.AsynchronousCommands;
-using UI.Core.Communication.Commands.Rs232CommunicationCommands;
-using UI.Core.Communication.Commands.ReadPropertiesExtended;
-using UI.Core.Communication.Commands.WritePropertiesExtended;
 using UI.Core.Communication.Commands.KeywordCommands;
 using UI.Core.EventMessenger;
 using UI.Core.Communication.Interfaces;
@@ -163,7 +156,7 @@ namespace UI.Core.Communication.ConnectionManagers
 			{
 				timeoutOverride = SerialPortReadRecordsTimeout;
 			}
-			if (this.Link.LinkType == LinkType.Bluetooth)
+			if (this.Link.LinkType == LinkType.BlueTooth)
 			{
 				timeoutOverride = BlueToothReadRecordsTimeout;
 			}
@@ -173,7 +166,7 @@ namespace UI.Core.Communication.ConnectionManagers
 			await _semaphore.WaitAsync().ConfigureAwait(false);
 			try
 			{
-				EventMessenger.Messenger.Instance.Send(new Teltonika.Firmware.TransmissionEventArgs(Teltonika.Firmware.TransmissionState.Start, 0));
+				EventMessenger.Messenger.Instance.Send(new Jalterex.Firmware.TransmissionEventArgs(Jalterex.Firmware.TransmissionState.Start, 0));
 				long totalRecordCount = 0;
 				var result = await _commandFactory.CreateCommand(AdvancedCommand.CommandId.GetInfo, timeoutOverride).ToTaskResult("Invalid command")
 					.OnSuccess(command =>Link.WriteAsync(command, token)
@@ -192,7 +185,7 @@ namespace UI.Core.Communication.ConnectionManagers
 				{
 					return Result.Fail("There are no records");
 				}
-				EventMessenger.Messenger.Instance.Send(new Teltonika.Firmware.TransmissionEventArgs(Teltonika.Firmware.TransmissionState.HeaderReceived, (int)totalRecordCount));
+				EventMessenger.Messenger.Instance.Send(new Jalterex.Firmware.TransmissionEventArgs(Jalterex.Firmware.TransmissionState.HeaderReceived, (int)totalRecordCount));
 				var imeiBytes = Encoding.ASCII.GetBytes(imei);
 				var devId = new byte[imeiBytes.Length + 2];
 				Array.Copy(EndianBitConverter.GetBytes((short)imeiBytes.Length), 0, devId, 0, 2);
@@ -221,7 +214,7 @@ namespace UI.Core.Communication.ConnectionManagers
 						{
 							break;
 						}
-						EventMessenger.Messenger.Instance.Send(new Teltonika.Firmware.TransmissionEventArgs(Teltonika.Firmware.TransmissionState.RecordsCountPacketReceived, recordsCount));
+						EventMessenger.Messenger.Instance.Send(new Jalterex.Firmware.TransmissionEventArgs(Jalterex.Firmware.TransmissionState.RecordsCountPacketReceived, recordsCount));
 						result = await AdvancedReadInternal(getRecordsCommand.Value, new[] {
 								getRecordsCommand.Value.ExpectedResponseId,
 								AdvancedCommand.ResponseId.RecordsCount
@@ -244,7 +237,7 @@ namespace UI.Core.Communication.ConnectionManagers
 						return Result.Ok();
 					}
 					var count = writer.Write(result.Value.Payload!);
-					EventMessenger.Messenger.Instance.Send(new Teltonika.Firmware.TransmissionEventArgs(Teltonika.Firmware.TransmissionState.RecordsPacketReceived, count));
+					EventMessenger.Messenger.Instance.Send(new Jalterex.Firmware.TransmissionEventArgs(Jalterex.Firmware.TransmissionState.RecordsPacketReceived, count));
 
 					if(CanDeleteRecords)
 					{
@@ -264,7 +257,7 @@ namespace UI.Core.Communication.ConnectionManagers
 			}
 			finally
 			{
-				EventMessenger.Messenger.Instance.Send(new Teltonika.Firmware.TransmissionEventArgs(Teltonika.Firmware.TransmissionState.End, 0));
+				EventMessenger.Messenger.Instance.Send(new Jalterex.Firmware.TransmissionEventArgs(Jalterex.Firmware.TransmissionState.End, 0));
 				_semaphore.Release();
 				writer?.Save();
 				Log.Debug("[Reading records] End");

@@ -370,7 +370,7 @@ namespace UI.Core.Factory
             return property;
         }
 
-        public DynamicPropertyBase GenerateProperty(UiControl uiControl, string parameterGroupName)
+        public DynamicPropertyBase GenerateProperty(UiControl uiControl, string parameterGroupName = null)
         {
             if (DynamicProperties[uiControl.ParameterId] is DynamicPropertyBase property)
             {
@@ -452,7 +452,7 @@ namespace UI.Core.Factory
             }
         }
 
-        public DynamicPropertyBase GenerateProperty(Int32 parameterId, UiControl uiControl, Object defaultValue, string groupName)
+        public DynamicPropertyBase GenerateProperty(Int32 parameterId, UiControl uiControl, Object defaultValue, string groupName = null)
         {
             uiControl.ParameterId = parameterId;
 

@@ -1,0 +1,17 @@
+using System;
+
+namespace UI.Core.Communication.Events.CertificateUpload
+{
+    public sealed class CertificateUploadingChunkEventArgs : EventArgs
+    {
+        public CertificateUploadingChunkEventArgs(int current, int total)
+        {
+            Current = current;
+            Total = total;
+        }
+
+        public int Current { get; }
+
+        public int Total { get; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace UI.Core.Controls.Dependencies
+{
+    public interface IVisibilityConfiguration
+    {
+    }
+}

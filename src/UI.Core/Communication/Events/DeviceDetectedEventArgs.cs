@@ -1,0 +1,8 @@
+using System;
+
+namespace UI.Core.Communication.Events
+{
+    public sealed class DeviceDetectedEventArgs : EventArgs
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace UI.Core.Communication.Events.Presets
+{
+    public sealed class PresetsEventArgs : EventArgs
+    {
+    }
+}

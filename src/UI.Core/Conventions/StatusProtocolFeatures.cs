@@ -1,0 +1,11 @@
+using System;
+
+namespace UI.Core.Conventions
+{
+    [Flags]
+    public enum StatusProtocolFeatures : long
+    {
+        None = 0,
+        ExtendedStatus = 1
+    }
+}

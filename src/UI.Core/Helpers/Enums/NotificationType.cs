@@ -1,0 +1,9 @@
+namespace UI.Core.Helpers.Enums
+{
+    public enum NotificationType
+    {
+        Info,
+        Warning,
+        Error
+    }
+}

@@ -1,0 +1,7 @@
+namespace UI.Core.Services
+{
+    public interface IProcessService
+    {
+        void OpenLocation(string location);
+    }
+}

@@ -1,0 +1,28 @@
+// Stand-in for WPF.Base (outside library): a command running an asynchronous job.
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Input;
+
+namespace WPF.Base
+{
+    public sealed class AsyncCommand : ICommand
+    {
+        private readonly Func<CancellationToken, Task> _execute;
+
+        public AsyncCommand(Func<CancellationToken, Task> execute)
+        {
+            _execute = execute;
+        }
+
+        public event EventHandler CanExecuteChanged
+        {
+            add { }
+            remove { }
+        }
+
+        public bool CanExecute(object parameter) => true;
+
+        public async void Execute(object parameter) => await _execute(CancellationToken.None).ConfigureAwait(false);
+    }
+}

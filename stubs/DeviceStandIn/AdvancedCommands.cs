@@ -13,8 +13,6 @@ namespace DeviceStandIn
         private const ushort Nack = 0x0002;
         private const int RecordsPerPacket = 10;
 
-        private readonly List<byte[]> _records = Enumerable.Range(0, 25).Select(Record).ToList();
-        private readonly uint[] _counters = { 1200, 3400, 5, 7 };
         private readonly byte[] _douts = new byte[4];
         private readonly Dictionary<int, string> _lockPasswords = new Dictionary<int, string> { { 1, "lock01" } };
         private readonly HashSet<int> _connectedLocks = new HashSet<int>();
@@ -24,6 +22,8 @@ namespace DeviceStandIn
         private int _programNumberPolls;
         private byte _iccidStatus;
 
+        public readonly List<byte[]> Records = Enumerable.Range(0, 25).Select(Record).ToList();
+        public readonly uint[] Counters = { 1200, 3400, 5, 7 };
         public int BootCount = 1;
         public bool TsmConnected = true;
         public byte[] SimLockCode = { 0x12, 0x34, 0x56, 0x78 };
@@ -37,31 +37,31 @@ namespace DeviceStandIn
                 case 0x0001: // GetInfo: the records held
                     _recordsSent = 0;
                     SendFrame(Ack, Array.Empty<byte>());
-                    SendFrame(0x0004, BigEndian((long)_records.Count));
+                    SendFrame(0x0004, BigEndian((long)Records.Count));
                     break;
                 case 0x0002: // GetRecords: the count, then the next packet
-                    _lastPacketRecords = Math.Min(RecordsPerPacket, _records.Count - _recordsSent);
+                    _lastPacketRecords = Math.Min(RecordsPerPacket, Records.Count - _recordsSent);
                     if (_lastPacketRecords > 0)
                     {
-                        SendFrame(0x0006, BigEndian(_records.Count - _recordsSent).Concat(BigEndian(0)).ToArray());
+                        SendFrame(0x0006, BigEndian(Records.Count - _recordsSent).Concat(BigEndian(0)).ToArray());
                     }
 
                     SendFrame(Ack, new[] { (byte)_lastPacketRecords });
                     if (_lastPacketRecords > 0)
                     {
-                        SendFrame(0x0005, _records.Skip(_recordsSent).Take(_lastPacketRecords).SelectMany(r => r).ToArray());
+                        SendFrame(0x0005, Records.Skip(_recordsSent).Take(_lastPacketRecords).SelectMany(r => r).ToArray());
                         _recordsSent += _lastPacketRecords;
                     }
 
                     break;
                 case 0x0003: // DeleteRecords: the packet last sent
                     _recordsSent -= _lastPacketRecords;
-                    _records.RemoveRange(_recordsSent, _lastPacketRecords);
+                    Records.RemoveRange(_recordsSent, _lastPacketRecords);
                     _lastPacketRecords = 0;
                     SendFrame(Ack, Array.Empty<byte>());
                     break;
                 case 0x0010: // GetStatusData: two packets
-                    SendPackets(Packet(Entry(1, 5, BigEndian(BootCount)), Entry(2, 16, FirmwareVersion)), Packet(_counters.Select((counter, index) => Entry(3 + index, 5, BigEndian(counter))).ToArray()));
+                    SendPackets(Packet(Entry(1, 5, BigEndian(BootCount)), Entry(2, 16, FirmwareVersion)), Packet(Counters.Select((counter, index) => Entry(3 + index, 5, BigEndian(counter))).ToArray()));
                     break;
                 case 0x0011: // GetExtendedStatusData: one packet for a known group
                     var group = BinaryPrimitives.ReadInt16BigEndian(payload);
@@ -105,7 +105,7 @@ namespace DeviceStandIn
                 case 0x0021: // ResetReceivedTrafficData
                 case 0x0022: // ResetSentSmsData
                 case 0x0023: // ResetReceivedSmsData
-                    _counters[command - 0x0020] = 0;
+                    Counters[command - 0x0020] = 0;
                     SendFrame(Ack, Array.Empty<byte>());
                     break;
                 case 0x0024: // FormatSdCard

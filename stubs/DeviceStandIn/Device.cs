@@ -24,6 +24,7 @@ namespace DeviceStandIn
         public string Imei = "356307042441013";
         public string FirmwareVersion = "03.28.07";
         public string DeviceId = "FMB920";
+        public bool CorruptNextCrc;
 
         public Device(string path)
         {
@@ -65,7 +66,7 @@ namespace DeviceStandIn
         /// </summary>
         public void SendFrame(ushort responseId, byte[] payload)
         {
-            var body = new byte[10 + payload.Length];
+            var body = new byte[8 + payload.Length];
             BinaryPrimitives.WriteUInt32BigEndian(body, _requestId);
             BinaryPrimitives.WriteUInt16BigEndian(body.AsSpan(4), responseId);
             BinaryPrimitives.WriteUInt16BigEndian(body.AsSpan(6), (ushort)payload.Length);
@@ -73,7 +74,8 @@ namespace DeviceStandIn
             var frame = new byte[4 + body.Length + 2];
             BinaryPrimitives.WriteUInt32BigEndian(frame, _protocolId);
             body.CopyTo(frame, 4);
-            BinaryPrimitives.WriteUInt16BigEndian(frame.AsSpan(frame.Length - 2), Crc16(body));
+            BinaryPrimitives.WriteUInt16BigEndian(frame.AsSpan(frame.Length - 2), (ushort)(Crc16(body) ^ (CorruptNextCrc ? 0xFFFF : 0)));
+            CorruptNextCrc = false;
             Send(frame);
         }
 

@@ -65,7 +65,7 @@ namespace DeviceStandIn
         /// </summary>
         public void SendFrame(ushort responseId, byte[] payload)
         {
-            var body = new byte[10 + payload.Length];
+            var body = new byte[8 + payload.Length];
             BinaryPrimitives.WriteUInt32BigEndian(body, _requestId);
             BinaryPrimitives.WriteUInt16BigEndian(body.AsSpan(4), responseId);
             BinaryPrimitives.WriteUInt16BigEndian(body.AsSpan(6), (ushort)payload.Length);

@@ -89,12 +89,14 @@ namespace DeviceStandIn
             var code = name == null && Files.ContainsKey(_uploadPath) ? 2 : size > FreeSpace - Files.Values.Sum(f => f.Length) ? 6 : 0;
             _upload = code == 0 ? new byte[size] : null;
             _uploadReceived = 0;
+            _resendPacket = 0;
             SendFrame(0x0009, code == 0 ? Answer(1, 0, Tlv(3, 0, new[] { (byte)PacketsBeforeAck })) : Answer(1, (byte)code));
         }
 
         private void FilePacket(int number, byte[] data)
         {
             var packets = (_upload.Length + PacketSize - 1) / PacketSize;
+            var resent = number == _resendPacket;
             if (number == DropPacket)
             {
                 DropPacket = 0;
@@ -116,7 +118,7 @@ namespace DeviceStandIn
                 Files[_uploadPath] = _upload;
             }
 
-            if (number == _resendPacket && _uploadReceived == _upload.Length)
+            if (resent)
             {
                 _resendPacket = 0;
             }

@@ -24,14 +24,16 @@ namespace DeviceStandIn
         private bool _authorized;
         private int _keywordRetries = 3;
         private int _simRetries = 3;
-        private string _unlockChallenge;
         private string _simPin = "1234";
         private bool _scanning;
         private string _pairingAddress;
         private int _pairingStatus;
 
         public string BlueNrgVersion = "2.1.4";
+        public string UnlockChallenge;
         public const string SecuredModePin = "0000";
+
+        public IDictionary<int, string> Parameters => _parameters;
 
         private bool KeywordLocked => _keywordRetries == 0;
 
@@ -77,7 +79,8 @@ namespace DeviceStandIn
                     Send(Encoding.ASCII.GetBytes(dump.ToString()).Concat(new byte[] { 23, 28, 20, 0, 13 }).ToArray());
                     break;
                 case ":cfg_setparam":
-                    SendText($"<SETPARAM_RESULT>:{SetParameters(argument)}\r");
+                    // The device's command buffer holds 1024 bytes with the '\r'; a longer line sets nothing.
+                    SendText($"<SETPARAM_RESULT>:{(line.Length < 1024 ? SetParameters(argument) : 0)}\r");
                     break;
                 case ":cfg_save":
                     // A device secured by a keyword keeps its configuration until the keyword is entered.
@@ -173,8 +176,8 @@ namespace DeviceStandIn
 
                     break;
                 case ":sec_getunlock":
-                    _unlockChallenge = Convert.ToHexString(Guid.NewGuid().ToByteArray()).Substring(0, 8);
-                    return $"<UNLCKCODE>:{_unlockChallenge}\r";
+                    UnlockChallenge = Convert.ToHexString(Guid.NewGuid().ToByteArray()).Substring(0, 8);
+                    return $"<UNLCKCODE>:{UnlockChallenge}\r";
                 case ":sec_unlock":
                     // The code that unlocks comes from the maker for the challenge; the stand-in knows no such code.
                     success = false;

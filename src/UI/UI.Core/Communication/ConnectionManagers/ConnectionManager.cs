@@ -96,7 +96,7 @@ namespace UI.Core.Communication.ConnectionManagers
 					return Result.Fail<string>("Invalid response");
 				}
 
-				return Result.Ok(result.Value.Text.Replace("<UNLCKCODE>:", string.Empty));
+				return Result.Ok(result.Value.Text.Replace("<UNLCKCODE>:", string.Empty).TrimEnd('\r'));
 			}
 			finally
 			{

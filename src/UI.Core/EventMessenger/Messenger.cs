@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 
 namespace UI.Core.EventMessenger
 {
@@ -35,14 +36,7 @@ namespace UI.Core.EventMessenger
             List<Action<T>> actions;
             lock (_lock)
             {
-                actions = new List<Action<T>>();
-                foreach (var subscription in _subscriptions)
-                {
-                    if (subscription.Key.Message.IsAssignableFrom(typeof(T)) && subscription.Value is Action<T> action)
-                    {
-                        actions.Add(action);
-                    }
-                }
+                actions = _subscriptions.Values.OfType<Action<T>>().ToList();
             }
 
             actions.ForEach(action => action(message));

@@ -14,7 +14,7 @@ namespace UI.Core.Tests
 {
     public sealed class AdvancedParserTests
     {
-        private static AdvancedResponse Frame(string payloadHex, ResponseId id = ResponseId.Ack, bool badCrc = false)
+        internal static AdvancedResponse Frame(string payloadHex, ResponseId id = ResponseId.Ack, bool badCrc = false)
         {
             var payload = Convert.FromHexString(payloadHex);
             var body = EndianBitConverter.GetBytes(7u).Concat(EndianBitConverter.GetBytes((ushort)id))

@@ -152,7 +152,7 @@ namespace UI.Core.Tests
             Assert.Contains("Wrong path was specified", new CaptureDumpParser(new List<AdvancedResponse> { Frame(Answer(2, 4)) }).GetValue().Error);
             Assert.Contains("File was not found", new FileDeleteAckParser(Frame(Answer(3, 3))).GetValue().Error);
             Assert.Contains("Truncated", new FileDeleteAckParser(Frame(Answer(3, 0).Concat(new byte[] { 0, 4, 5, 1 }).ToArray())).GetValue().Error);
-            Assert.Equal("Invalid response", new FileDownloadAckParser(Frame(Answer(2, 0), 1)).GetValue().Error);
+            Assert.Equal("Invalid response", new FileDownloadAckParser(Frame(Answer(2, 0), true)).GetValue().Error);
         }
 
         private string Local(string name, int size)
@@ -167,11 +167,7 @@ namespace UI.Core.Tests
         private static byte[] Answer(byte answerType, byte returnCode, params byte[] parameters) =>
             Tlv(1, 0, answerType).Concat(Tlv(2, 0, returnCode)).Concat(parameters).ToArray();
 
-        private static AdvancedResponse Frame(byte[] payload, ushort crcSlip = 0)
-        {
-            var body = new byte[] { 0, 0, 0, 1, 0, 0x0B, 0, (byte)payload.Length }.Concat(payload).ToArray();
-            var crc = (ushort)(Crc16.ComputeChecksum(body) + crcSlip);
-            return new AdvancedResponse(new byte[] { 0, 0, 0, 2 }.Concat(body).Concat(new[] { (byte)(crc >> 8), (byte)crc }).ToArray());
-        }
+        private static AdvancedResponse Frame(byte[] payload, bool badCrc = false) =>
+            AdvancedParserTests.Frame(Convert.ToHexString(payload), badCrc: badCrc);
     }
 }

@@ -97,8 +97,8 @@ namespace DeviceStandIn
                 case 0x0018: // CheckTsmConnection: zeros when connected
                     SendFrame(Ack, new[] { (byte)(TsmConnected ? 0 : 1) });
                     break;
-                case 0x0019: // RequestLvCanProgramNumbers: scan started, in progress, then the numbers
-                    _programNumberPolls++;
+                case 0x0019: // RequestLvCanProgramNumbers: scan started, in progress, then the numbers; the next request starts over
+                    _programNumberPolls = _programNumberPolls % 3 + 1;
                     SendFrame(0x0007, _programNumberPolls < 3 ? new[] { (byte)_programNumberPolls } : new byte[] { 0x01, 0x23, 0x04, 0x56, 0xFF, 0xFF });
                     break;
                 case 0x0020: // ResetSentTrafficData

@@ -9,6 +9,7 @@ namespace DeviceStandIn
         public int UartBootModeStatus;
 
         private string _flashVersion;
+        private bool _flashBlueNrg;
         private int _flashSize;
         private int _flashReceived;
         private int _flashNextChunk;
@@ -30,8 +31,10 @@ namespace DeviceStandIn
                     return true;
 
                 case ".fw_start:":
-                    var started = fields.Length == 2 && fields[0].Length > 0 && int.TryParse(fields[1], out _flashSize) && _flashSize > 0;
+                    var started = fields.Length == 3 && fields[0].Length > 0 && int.TryParse(fields[1], out _flashSize) && _flashSize > 0 &&
+                        (fields[2] == "MAIN" || fields[2] == "BLUENRG");
                     _flashVersion = started ? fields[0] : null;
+                    _flashBlueNrg = started && fields[2] == "BLUENRG";
                     _flashReceived = 0;
                     _flashNextChunk = 0;
                     SendText($"<FWSTART>:{(started ? 1 : 0)}\r");
@@ -52,7 +55,11 @@ namespace DeviceStandIn
 
                 case ".fw_end":
                     var complete = _flashVersion != null && _flashReceived == _flashSize;
-                    if (complete)
+                    if (complete && _flashBlueNrg)
+                    {
+                        BlueNrgVersion = _flashVersion;
+                    }
+                    else if (complete)
                     {
                         FirmwareVersion = _flashVersion;
                     }

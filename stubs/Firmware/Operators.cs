@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Jalterex.Firmware;
 using Jalterex.Firmware.BlueNrg;
+using Jalterex.Firmware.Reader;
 using Jalterex.Firmware.Update;
 using Jalterex.FirmwareUpdater.Events;
 
@@ -86,7 +87,8 @@ namespace Jalterex.FirmwareUpdater
             try
             {
                 port.Open();
-                await ExpectAsync(port, $"{BootloaderProtocol.StartRequest}{container.Version},{image.Count}", BootloaderProtocol.StartAnswer, "1", timeout, cancellationToken);
+                var chip = flashType == FlashType.Stm ? ContainerHeader.BlueNrgTarget : "MAIN";
+                await ExpectAsync(port, $"{BootloaderProtocol.StartRequest}{container.Version},{image.Count},{chip}", BootloaderProtocol.StartAnswer, "1", timeout, cancellationToken);
                 events.Raise(new FlashOperationCompletedEventArgs(FlashOperationState.UartModeStarted));
                 events.Raise(new FlashOperationStartEventArgs(FlashOperationState.FlashingStarted));
 

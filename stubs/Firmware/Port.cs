@@ -3,9 +3,9 @@
 // every answer ends "\r". Lines that do not start with the awaited answer's tag are skipped.
 //   .run_uart_boot_mode?               -> <UPDATEFWST>:<digit>        0 ready, 1 FOTA running, 2 no SD card, 3 another port running, 4 no free space
 //   .fw_info?                          -> <FWINFO>:<imei>,<firmware version>,<device id>
-//   .fw_start:<version>,<size>         -> <FWSTART>:1   (0: refused)  starts a transfer of <size> image bytes
+//   .fw_start:<version>,<size>,<chip>  -> <FWSTART>:1   (0: refused)  starts a transfer of <size> image bytes for <chip>: MAIN or BLUENRG
 //   .fw_chunk:<index>,<hex bytes>      -> <FWCHUNK>:<index>,1   (0: refused)  index from 0, in order, at most 128 bytes
-//   .fw_end                            -> <FWEND>:1     (0: refused)  1 only when exactly <size> bytes came; the device then runs <version>
+//   .fw_end                            -> <FWEND>:1     (0: refused)  1 only when exactly <size> bytes came; <chip> then runs <version>
 using System;
 using System.IO.Ports;
 using System.Text;

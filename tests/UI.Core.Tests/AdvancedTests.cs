@@ -60,16 +60,11 @@ namespace UI.Core.Tests
         }
 
         [Fact]
-        public async Task ExtendedStatusGroupIsReadOnceTheFeaturesAreKnown()
+        public async Task ExtendedStatusGroupsReadTheDevicesValues()
         {
-            var features = await _executor.GetSingleParameterData(DeviceStatusParameterId.StatusProtocolFeatures, None);
-            Assert.True(features.IsSuccess, features.IsFailure ? features.Error : null);
-            _current.StatusProtocolFeatures = (StatusProtocolFeatures)SingleParameterDataResponseParser.GetValue(features.Value).Value;
-
             var gnss = Values(await _executor.OnGetExtendedStatusGroup(ExtendedStatusDataGroups.Gnss, None));
             var gsm = Values(await _executor.OnGetExtendedStatusGroup(ExtendedStatusDataGroups.Gsm, None));
 
-            Assert.Equal(StatusProtocolFeatures.ExtendedStatus, _current.StatusProtocolFeatures);
             Assert.Equal(new Dictionary<int, object> { { 21, (byte)9 }, { 22, (byte)1 } }, gnss);
             Assert.Equal("24602", gsm[31]);
         }
@@ -77,6 +72,7 @@ namespace UI.Core.Tests
         [Fact]
         public async Task SingleValuesComeFromTheDevice()
         {
+            var features = await _executor.GetSingleParameterData(DeviceStatusParameterId.StatusProtocolFeatures, None);
             var lls = await _executor.GetSenorsIds(SensorType.LLS, None);
             var dallas = await _executor.GetSenorsIds(SensorType.Dallas, None);
             var connected = await _executor.OnCheckTsmConnection(None);
@@ -85,6 +81,7 @@ namespace UI.Core.Tests
             Device.TsmConnected = true;
             var programNumbers = await _executor.OnGetLvCanProgramNumbers(None);
 
+            Assert.Equal(StatusProtocolFeatures.ExtendedStatus, (StatusProtocolFeatures)SingleParameterDataResponseParser.GetValue(features.Value).Value);
             Assert.Equal(new byte[] { 0, 1, 0, 2 }, lls.Value);
             Assert.Equal("28FF641E0F1603A1", Convert.ToHexString(dallas.Value));
             Assert.True(connected.IsSuccess);

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using SerialPortWrapper;
 using UI.Core.Communication.Events;
 using UI.Core.Communication.Events.Notification;
 using UI.Core.Communication.Models;
@@ -37,11 +38,17 @@ namespace UI.Core.Tests
             var (executor, current) = await _fixture.ConnectAsync();
             var states = new List<(FirmwareUpdateState, int)>();
             Messenger.Instance.Subscribe<FirmwareUpdatedEventArgs>(GetType(), e => states.Add((e.State, e.Progress)));
-            var old = _fixture.Device.FirmwareVersion;
+            var (old, oldBlueNrg) = (_fixture.Device.FirmwareVersion, _fixture.Device.BlueNrgVersion);
 
             var result = await executor.UpdateFirmware(Configuration($"JXFW;03.28.09;{_fixture.Device.DeviceId};MAIN", 300, current.Imei), CancellationToken.None);
+            var mainStates = states.ToArray();
             var info = await executor.OnGetDeviceInfo(CancellationToken.None);
-            _fixture.Device.FirmwareVersion = old;
+            var blueNrg = Configuration($"JXFW;2.2.0;{_fixture.Device.DeviceId};BLUENRG", 10, current.Imei);
+            blueNrg.BlueNrg = true;
+            var blueNrgResult = await executor.UpdateFirmware(blueNrg, CancellationToken.None);
+            await executor.OnDisconnectAsyncCommand(CancellationToken.None);
+            var blueNrgInfo = await executor.OnGetDeviceInfoFromPort(_fixture.Port, ConnectionType.Serial, CancellationToken.None);
+            (_fixture.Device.FirmwareVersion, _fixture.Device.BlueNrgVersion) = (old, oldBlueNrg);
 
             Assert.Equal(FirmwareUpdateResultType.Ok, result.Type);
             Assert.Equal(new[]
@@ -49,9 +56,10 @@ namespace UI.Core.Tests
                 (FirmwareUpdateState.Initializing, 0), (FirmwareUpdateState.UartMode, 0), (FirmwareUpdateState.TransmittionStart, 0),
                 (FirmwareUpdateState.Transmiting, 33), (FirmwareUpdateState.Transmiting, 66), (FirmwareUpdateState.Transmiting, 100),
                 (FirmwareUpdateState.TransmittionEnd, 0), (FirmwareUpdateState.Rebooting, 0), (FirmwareUpdateState.Reconnected, 0)
-            }, states);
+            }, mainStates);
             Assert.True(info.IsSuccess, info.IsFailure ? info.Error : null);
             Assert.Equal(new Version(3, 28, 9), info.Value.FirmwareVersion);
+            Assert.Equal((FirmwareUpdateResultType.Ok, new Version(3, 28, 9), "2.2.0"), (blueNrgResult.Type, blueNrgInfo.Value.FirmwareVersion, blueNrgInfo.Value.BlueFirmwareVersion));
         }
 
         [Theory]
@@ -71,7 +79,7 @@ namespace UI.Core.Tests
         }
 
         [Fact]
-        public async Task UpdateRefusesAnInvalidFileAWrongImeiAndTheSameBlueNrgVersionAnsweredNo()
+        public async Task UpdateRefusesAnInvalidFileAWrongImeiAnotherDevicesImageAndTheSameBlueNrgVersionAnsweredNo()
         {
             var (executor, current) = await _fixture.ConnectAsync();
             var asked = 0;
@@ -84,6 +92,7 @@ namespace UI.Core.Tests
 
             var invalid = await executor.UpdateFirmware(Configuration($"JXFW;03.28.09;{_fixture.Device.DeviceId}", 10, current.Imei), CancellationToken.None);
             var wrongImei = await executor.UpdateFirmware(Configuration($"JXFW;03.28.09;{_fixture.Device.DeviceId};MAIN", 10, "356307042441014"), CancellationToken.None);
+            var otherDevice = await executor.UpdateFirmware(Configuration("JXFW;03.28.09;OTHER;MAIN", 10, current.Imei), CancellationToken.None);
             var blueNrg = Configuration($"JXFW;{current.BlueFirmwareVersion};{_fixture.Device.DeviceId};BLUENRG", 10, current.Imei);
             blueNrg.BlueNrg = true;
             var sameBlueNrg = await executor.UpdateFirmware(blueNrg, CancellationToken.None);
@@ -91,6 +100,7 @@ namespace UI.Core.Tests
 
             Assert.Equal(FirmwareUpdateResultType.InvalidFw, invalid.Type);
             Assert.Equal(FirmwareUpdateResultType.InvalidImei, wrongImei.Type);
+            Assert.Equal(FirmwareUpdateResultType.NotAcceptedDeviceId, otherDevice.Type);
             Assert.Equal(FirmwareUpdateResultType.FwUpdateNotAllowed, sameBlueNrg.Type);
             Assert.Equal(1, asked);
             Assert.Equal(old, _fixture.Device.FirmwareVersion);

@@ -8,8 +8,7 @@ using ResponseId = UI.Core.Helpers.Enums.AdvancedCommand.ResponseId;
 namespace UI.Core.Communication.Commands.AdvancedCommands
 {
     /// <summary>
-    /// Builds advanced commands for the device's protocol version; a request the device's status
-    /// transfer protocol does not support is not built.
+    /// Builds advanced commands for the device's protocol version.
     /// </summary>
     public sealed class CommandFactory
     {
@@ -26,11 +25,6 @@ namespace UI.Core.Communication.Commands.AdvancedCommands
 
         public Maybe<AdvancedCommand> CreateCommand(CommandId commandId, byte[] payload, int timeoutOverride = 0, ResponseId expectedResponseId = ResponseId.Ack)
         {
-            if (commandId == CommandId.GetExtendedStatusData && !_statusProtocolFeatures.HasFlag(StatusProtocolFeatures.ExtendedStatus))
-            {
-                return null;
-            }
-
             var protocolId = (uint)((_protocolVersion.Major << 16) | _protocolVersion.Minor);
             var requestId = (uint)Interlocked.Increment(ref _requestId);
             return new AdvancedCommand(protocolId, requestId, commandId, payload ?? Array.Empty<byte>(), timeoutOverride, expectedResponseId);

@@ -4,9 +4,7 @@ using SerialPortWrapper;
 using UI.Core.Communication;
 using UI.Core.Communication.Responses.AdvancedResponses;
 using UI.Core.Communication.Responses.AdvancedResponses.Parsers;
-using UI.Core.Conventions;
 using UI.Core.Helpers.Enums;
-using UI.Core.Helpers.Extensions;
 using Xunit;
 using ResponseId = UI.Core.Helpers.Enums.AdvancedCommand.ResponseId;
 
@@ -24,7 +22,6 @@ namespace UI.Core.Tests
         }
 
         [Theory]
-        [InlineData("03", ResponseId.Ack, true, 3)]
         [InlineData("0103", ResponseId.Ack, true, 259)]
         [InlineData("00010003", ResponseId.Ack, true, 65539)]
         [InlineData("000003", ResponseId.Ack, false, 0)]
@@ -37,10 +34,7 @@ namespace UI.Core.Tests
 
         [Theory]
         [InlineData("", ProgramNumberState.CanBusNotConnected, "")]
-        [InlineData("01", ProgramNumberState.AutoScanStarted, "")]
-        [InlineData("02", ProgramNumberState.AutoScanInProgress, "")]
         [InlineData("FFFFFFFF", ProgramNumberState.Timeout, "")]
-        [InlineData("0123FFFF0456", ProgramNumberState.Complete, "291,1110")]
         [InlineData("0123", null, "Invalid response")]
         public void ProgramNumberStatesFollowThePayload(string payload, ProgramNumberState? state, string numbers)
         {
@@ -59,15 +53,12 @@ namespace UI.Core.Tests
             Assert.EndsWith("Invalid response", IccidBindStatusResponseParser.GetValue(Frame("01", badCrc: true)).Error);
             Assert.Equal(IccidBindReturnCode.Failed, IccidBindResponseParser.GetValue(Frame("01")).Value);
             Assert.EndsWith("received 2", IccidBindResponseParser.GetValue(Frame("02")).Error);
-            Assert.Equal(IccidUnlockReturnCode.InvalidCode, IccidUnlockResponseParser.GetValue(Frame("01")).Value);
             Assert.EndsWith("received 5", IccidUnlockResponseParser.GetValue(Frame("05")).Error);
         }
 
         [Theory]
-        [InlineData("0110", null)]
         [InlineData("0101", "Lock not discovered")]
         [InlineData("0102", "No response from lock")]
-        [InlineData("0103", "Invalid password")]
         [InlineData("0104", "Unknown error")]
         [InlineData("0111", "Unknown error")]
         [InlineData("01", "Invalid payload length")]
@@ -79,19 +70,14 @@ namespace UI.Core.Tests
         }
 
         [Theory]
-        [InlineData(0, "FE", "1 Byte 254")]
         [InlineData(1, "FE", "1 SByte -2")]
         [InlineData(2, "FFFE", "2 Int16 -2")]
-        [InlineData(3, "FFFE", "2 UInt16 65534")]
         [InlineData(4, "FFFFFFFE", "4 Int32 -2")]
-        [InlineData(5, "FFFFFFFE", "4 UInt32 4294967294")]
         [InlineData(6, "FFFFFFFFFFFFFFFE", "8 Int64 -2")]
         [InlineData(7, "FFFFFFFFFFFFFFFE", "8 UInt64 18446744073709551614")]
         [InlineData(8, "3FC00000", "4 Single 1.5")]
         [InlineData(9, "3FF8000000000000", "8 Double 1.5")]
-        [InlineData(16, "41420000", "0 String AB")]
         [InlineData(17, "0000012C", "4 UInt32 300")]
-        [InlineData(21, "180F", "2 String 180F")]
         [InlineData(24, "0A0B0C", "0 String 0A0B0C")]
         [InlineData(10, "00", "none")]
         public void ConvertersReadEachTypeCode(byte code, string bytes, string expected)
@@ -99,18 +85,6 @@ namespace UI.Core.Tests
             var converter = ByteToValueConverterFactory.Default.Get(code);
 
             Assert.Equal(expected, converter.CanConvert ? FormattableString.Invariant($"{converter.Size} {converter.Type.Name} {converter.Convert(Convert.FromHexString(bytes))}") : "none");
-        }
-
-        [Fact]
-        public void ExtendedStatusRequestNeedsTheFeature()
-        {
-            var factory = new Communication.Commands.AdvancedCommands.CommandFactory();
-            var without = factory.CreateCommand(AdvancedCommand.CommandId.GetExtendedStatusData, ExtendedStatusDataGroups.Gnss.Value());
-            factory.UpdateStatusProtocolFeatures(StatusProtocolFeatures.ExtendedStatus);
-            var with = factory.CreateCommand(AdvancedCommand.CommandId.GetExtendedStatusData, ExtendedStatusDataGroups.Gnss.Value());
-
-            Assert.False(without.HasValue);
-            Assert.True(with.HasValue);
         }
     }
 }

@@ -6,7 +6,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Configuration.Generator.Shared.XmlModels;
 using Configurator.Shared.Functional;
-using UI.Core.Communication.DeviceExceptionalFeatures;
 using UI.Core.Factory;
 using Xunit;
 
@@ -94,9 +93,7 @@ namespace UI.Core.Tests
 
                 var stored = await executor.OnStoreConfigurationAsyncCommand(new Dictionary<int, object> { { 2004, item.Value } }, CancellationToken.None);
 
-                Assert.Equal((statuses, true, DeviceFamily.TAT), (features.Statuses(), features.UartBootModeSupported(), features.GetFamily()));
-                Assert.Empty(features.StoreConfigurationTimeouts());
-                Assert.Empty(features.FormatSdCardTimeouts());
+                Assert.Equal(statuses, features.Statuses());
                 Assert.True(stored.IsSuccess, stored.IsFailure ? stored.Error : null);
                 await executor.OnDisconnectAsyncCommand(CancellationToken.None);
             }

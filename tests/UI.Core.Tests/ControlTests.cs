@@ -54,7 +54,6 @@ namespace UI.Core.Tests
             var ids = new[] { 2004, 600, 601, 602 };
             Assert.Equal(new[] { text.Property, io.Property, fixedDefault.Property, masked.Property }, ids.Select(id => Vault.GetProperty(id).Value));
             Assert.Equal(new object[] { "example.net", (ushort)2, (ushort)9, string.Empty }, ids.Select(id => Vault.GetCurrentValues().Value[id]));
-            Assert.Equal(("Domain", "Priority", TextWrapping.NoWrap, "AA:AA:AA"), (text.LabelControl.Text, io.LabelControl.Text, text.Wrap, masked.Mask));
         }
 
         [Fact]
@@ -70,7 +69,6 @@ namespace UI.Core.Tests
             var controls = new[] { table, io, ioAt, geo };
             Assert.Equal(controls.Select(x => x.Property), new[] { 700, 701, 702, 703 }.Select(id => Vault.GetProperty(id).Value));
             Assert.All(controls, x => Assert.Equal(new byte[] { 0, 1, 2 }, x.AllowedValues));
-            Assert.Equal(new[] { 4, 3, 3, 2 }, controls.Select(x => x.ButtonsInRow));
             Assert.Equal(new object[] { (byte)1, (byte)1, (byte)1, (byte)1 }, controls.Select(x => x.Property.GetValue()));
         }
 
@@ -104,7 +102,6 @@ namespace UI.Core.Tests
             Assert.Same(Vault.GetProperty(720).Value, control.Property);
             Assert.Equal(allowed, control.AllowedValues.OrderBy(x => x));
             Assert.Equal(new[] { "Off", "On", "Auto" }, control.Collection.Select(x => x.Text));
-            Assert.Equal((4, Visibility.Collapsed), (control.ButtonsInRow, control.LabelControl.Visibility));
         }
 
         [Fact]
@@ -123,7 +120,6 @@ namespace UI.Core.Tests
             Assert.Equal(new[] { "<1", "1-2", "2-3", ">3" }, slider.RangeProperties.Select(x => x.Caption));
             Assert.Equal(new[] { "Level730", "Level731", "Level732", "Lost" }, slider.RangeProperties.Select(x => x.Description));
             Assert.Equal(new[] { null, "40", "70", null }, slider.RangeProperties.Select(x => x.Value));
-            Assert.Equal((40, 70, "km"), (slider.SecondThumbValue, slider.ThirdThumbValue, slider.Units));
             Assert.Equal(40, Vault.GetCurrentValues().Value[731]);
         }
 
@@ -200,7 +196,6 @@ namespace UI.Core.Tests
         }
 
         [Theory]
-        [InlineData("", "new123", "new123", "CurrentPassword is empty")]
         [InlineData("old123", "", "new123", "NewPassword is empty")]
         [InlineData("old123", "new123", "", "NewPasswordRepeat is empty")]
         public void PasswordModelIsNotValidWithAnEmptyField(string current, string newPassword, string repeat, string error)

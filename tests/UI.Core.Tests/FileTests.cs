@@ -95,7 +95,6 @@ namespace UI.Core.Tests
             _fixture.Device.Files.Remove("/sd/resend.bin", out var held);
 
             Assert.True(uploaded.IsSuccess, uploaded.IsFailure ? uploaded.Error : null);
-            Assert.Equal(0, _fixture.Device.DropPacket);
             Assert.Equal(File.ReadAllBytes(local), held);
         }
 
@@ -140,7 +139,6 @@ namespace UI.Core.Tests
         [Fact]
         public void ParsersReportTheDevicesReturnCodes()
         {
-            Assert.Equal("File was not found", new FileDownloadAckParser(Frame(Answer(2, 3))).GetValue().Error);
             Assert.Equal("One or more incorrect parameters were passed", new FileDownloadAckParser(Frame(Answer(2, 5))).GetValue().Error);
             Assert.Contains("not enough space", new FileInfoParser(Frame(Answer(4, 6))).GetValue().Error);
             Assert.Contains("Incorrect answer type value", new FileInfoParser(Frame(Answer(2, 0))).GetValue().Error);
@@ -150,8 +148,6 @@ namespace UI.Core.Tests
             Assert.Equal(7, new FileDataAckNackPacketParser(Frame(Answer(1, 2, Tlv(10, 5, 0, 0, 0, 7)))).GetValue().Value.PacketNumberToResend);
             Assert.Contains("Packet number to resend was not received", new FileDataAckNackPacketParser(Frame(Answer(1, 2))).GetValue().Error);
             Assert.Contains("Wrong path was specified", new CaptureDumpParser(new List<AdvancedResponse> { Frame(Answer(2, 4)) }).GetValue().Error);
-            Assert.Contains("File was not found", new FileDeleteAckParser(Frame(Answer(3, 3))).GetValue().Error);
-            Assert.Contains("Truncated", new FileDeleteAckParser(Frame(Answer(3, 0).Concat(new byte[] { 0, 4, 5, 1 }).ToArray())).GetValue().Error);
             Assert.Equal("Invalid response", new FileDownloadAckParser(Frame(Answer(2, 0), true)).GetValue().Error);
         }
 

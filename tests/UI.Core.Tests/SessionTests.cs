@@ -35,6 +35,7 @@ namespace UI.Core.Tests
             Assert.Equal(new Version(_fixture.Device.FirmwareVersion), info.Value.FirmwareVersion);
             Assert.Equal(_fixture.Device.DeviceId, info.Value.HwVersion);
             Assert.True(info.Value.KeywordSupported && info.Value.Authorized);
+            Assert.Equal(("READY", "NOT_INSERTED", 3), (info.Value.Sim1Status, info.Value.Sim2Status, info.Value.ActiveSimRetryLeft));
             Assert.Equal(_fixture.Device.BlueNrgVersion, info.Value.BlueFirmwareVersion);
         }
 
@@ -80,9 +81,13 @@ namespace UI.Core.Tests
 
             var info = await executor.OnGetDeviceInfo(None);
             var parameters = await executor.OnReadConfigurationAsyncCommand(None);
+            current.ConnectionType = ConnectionType.Serial;
+            var serial = await executor.OnGetDeviceInfo(None);
+            current.ConnectionType = ConnectionType.BlueTooth;
             var disconnected = await executor.OnDisconnectAsyncCommand(None);
 
             Assert.Equal(_fixture.Device.Imei, info.Value.Imei);
+            Assert.True(serial.IsFailure);
             Assert.Equal(_fixture.Device.Parameters.Count, parameters.Value.Count);
             Assert.True(disconnected.IsSuccess && !current.Connected);
         }
@@ -104,7 +109,8 @@ namespace UI.Core.Tests
             var (executor, _) = await _fixture.ConnectAsync();
             var parameters = _fixture.Device.Parameters;
             var (server, port) = (parameters[2004], parameters[2005]);
-            var longName = new string('h', 1000);
+            // ":cfg_setparam:2004:<995 h>;2005:7026" is 1024 characters before its '\r': one past what the device takes.
+            var longName = new string('h', 995);
 
             var stored = await executor.OnStoreConfigurationAsyncCommand(new Dictionary<int, object> { { 2004, longName }, { 2005, 7026 } }, None);
             await executor.OnDisconnectAsyncCommand(None);

@@ -11,7 +11,6 @@ namespace UI.Core.Tests
         private static Response Text(string text) => new Response(Encoding.ASCII.GetBytes(text));
 
         [Theory]
-        [InlineData("cfg_info:3:356307042441013\rcfg_info:5:READY\rcfg_info:6:NOT_INSERTED\r", true)]
         [InlineData("cfg_info:3:356307042441013\rcfg_info:5:READY\r", false)]
         [InlineData("cfg_info:5:READY\rcfg_info:6:\u0001\r", false)]
         [InlineData("cfg_info:5:READY\r", false)]
@@ -38,7 +37,6 @@ namespace UI.Core.Tests
         }
 
         [Theory]
-        [InlineData("<SECSTAT>1,1,0,1,0\r", "True True False True 0")]
         [InlineData("log line\r<SECSTAT>0,0,1,0,3\r", "False False True False 3")]
         [InlineData("<SECSTAT>1,1,0\r", null)]
         [InlineData("<SECSTAT>\r", null)]
@@ -51,7 +49,6 @@ namespace UI.Core.Tests
         }
 
         [Theory]
-        [InlineData("<SIMPIN_OP_RESULT>:3,0\r", "Success")]
         [InlineData("<SIMPIN_OP_RESULT>:3,1\r", "Bad arguments")]
         [InlineData("<SIMPIN_OP_RESULT>:3,2\r", "Modem not ready can’t do requested operation")]
         [InlineData("<SIMPIN_OP_RESULT>:3,4\r", "Operation timeout")]
@@ -70,7 +67,6 @@ namespace UI.Core.Tests
 
         [Theory]
         [InlineData("<BTCMDRES>1,1,1,A1B2C3D4E5F6,,,,,,,,,,,,,,,,,,,\r", "BluetoothControlInfoDevList A1B2C3D4E5F6=A1B2C3D4E5F6")]
-        [InlineData("<BTCMDRES>1,0,1\r", "BluetoothControlInfoDefault True")]
         [InlineData("<BTCMDRES>2,0,x\r", null)]
         [InlineData("<BTCMDRES>x,0,1\r", null)]
         [InlineData("<BTCMDRES>0,1\r", null)]

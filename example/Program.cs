@@ -44,7 +44,7 @@ namespace Example
             var write = await executor.OnStoreConfigurationAsyncCommand(new Dictionary<int, object> { { 2004, "tracker.example.org" } }, CancellationToken.None);
             Console.WriteLine($"Write 2004=tracker.example.org: {Describe(write)}");
             var readBack = await executor.OnReadConfigurationAsyncCommand(CancellationToken.None);
-            Console.WriteLine($"Read back 2004: {(readBack.IsSuccess ? readBack.Value.First(p => p.Key.ToString() == "2004").Value : readBack.Error)}");
+            Console.WriteLine($"Read back 2004: {(readBack.IsSuccess ? readBack.Value.FirstOrDefault(p => p.Key.ToString() == "2004")?.Value : readBack.Error)}");
 
             Console.WriteLine($"Disconnect: {Describe(await executor.OnDisconnectAsyncCommand(CancellationToken.None))}");
             return 0;

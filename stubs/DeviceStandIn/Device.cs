@@ -24,7 +24,15 @@ namespace DeviceStandIn
         public string Imei = "356307042441013";
         public string FirmwareVersion = "03.28.07";
         public string DeviceId = "FMB920";
-        public bool CorruptNextCrc;
+        /// <summary>
+        /// Counts down the frames sent: the one it reaches 1 for goes out with a bad CRC.
+        /// </summary>
+        public int CorruptCrcFrame;
+
+        /// <summary>
+        /// A device that answers nothing: what it receives is dropped.
+        /// </summary>
+        public bool Silent;
 
         public Device(string path)
         {
@@ -43,6 +51,11 @@ namespace DeviceStandIn
                     var buffer = new byte[count];
                     count = _port.Read(buffer, 0, count);
                     _pending.AddRange(buffer.Take(count));
+                    if (Silent)
+                    {
+                        _pending.Clear();
+                    }
+
                     Process();
                 }
                 else if (_logEnabled && DateTime.UtcNow >= nextLog)
@@ -74,8 +87,7 @@ namespace DeviceStandIn
             var frame = new byte[4 + body.Length + 2];
             BinaryPrimitives.WriteUInt32BigEndian(frame, _protocolId);
             body.CopyTo(frame, 4);
-            BinaryPrimitives.WriteUInt16BigEndian(frame.AsSpan(frame.Length - 2), (ushort)(Crc16(body) ^ (CorruptNextCrc ? 0xFFFF : 0)));
-            CorruptNextCrc = false;
+            BinaryPrimitives.WriteUInt16BigEndian(frame.AsSpan(frame.Length - 2), (ushort)(Crc16(body) ^ (CorruptCrcFrame > 0 && --CorruptCrcFrame == 0 ? 0xFFFF : 0)));
             Send(frame);
         }
 

@@ -65,7 +65,7 @@ namespace DeviceStandIn
                 case "@asset_send":
                     SendText($"BlueNRG asset\rCode Version:{BlueNrgVersion}\r");
                     break;
-                case "@asset_transp_off":
+                case "@asset_transp_off" when BlueNrgVersion != null: // without a BlueNRG module the tracker answers ERROR
                     SendText("ASSET TRANSPARENT MODE OFF\r");
                     break;
                 case ":cfg_getcfg":

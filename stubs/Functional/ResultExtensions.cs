@@ -86,6 +86,12 @@ namespace Configurator.Shared.Functional
         public static async Task<Result> OnSuccess<T>(this Task<Result<T>> task, Func<T, Task<Result>> func) =>
             await (await task.ConfigureAwait(false)).OnSuccess(func).ConfigureAwait(false);
 
+        public static async Task<Result> OnSuccess<T>(this Task<Result<T>> task, Func<T, Result> func)
+        {
+            var result = await task.ConfigureAwait(false);
+            return result.IsSuccess ? func(result.Value) : result;
+        }
+
         public static async Task<Result<T>> OnSuccess<T>(this Task<Result<T>> task, Action<T> action)
         {
             var result = await task.ConfigureAwait(false);

@@ -86,6 +86,11 @@ namespace SerialPortWrapper
                 return Task.FromResult(Result.Fail("Link is not open"));
             }
 
+            if (cancellationToken.IsCancellationRequested)
+            {
+                return Task.FromResult(Result.Fail("Write cancelled"));
+            }
+
             try
             {
                 // Whatever is left from an earlier answer does not belong to this request.

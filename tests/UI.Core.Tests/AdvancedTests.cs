@@ -162,10 +162,15 @@ namespace UI.Core.Tests
         {
             var devices = Values(await _executor.DiscoverBleDevices(None));
             var services = await _executor.GetBleServices(Convert.FromHexString(DeviceStandIn.Device.LockAddress), None);
+            Device.CorruptCrcFrame = 2;
+            var devicesLost = await _executor.DiscoverBleDevices(None);
+            Device.CorruptCrcFrame = 2;
+            var servicesLost = await _executor.GetBleServices(Convert.FromHexString(DeviceStandIn.Device.LockAddress), None);
 
             Assert.Equal(DeviceStandIn.Device.LockAddress, Convert.ToHexString((byte[])devices[1]));
             Assert.Equal("Sensor-1", devices[101]);
             Assert.Equal(new object[] { "180F", "180A" }, services.Value.Select(value => value.Value));
+            Assert.Equal(("CRC", "CRC"), (devicesLost.Error, servicesLost.Error));
         }
 
         [Fact]
@@ -175,6 +180,8 @@ namespace UI.Core.Tests
             var start = await _executor.StartCaptureAcc(2, None);
             var stop = await _executor.StopCaptureAcc(None);
             var upload = await _executor.UploadAccData(_fixture.Directory, None);
+            Device.CorruptCrcFrame = 3;
+            var uploadLost = await _executor.UploadAccData(_fixture.Directory, None);
 
             Assert.Equal("Failed to allocate memory", noMemory.Error);
             Assert.True(start.IsSuccess && stop.IsSuccess);
@@ -182,6 +189,7 @@ namespace UI.Core.Tests
             var lines = File.ReadAllLines(new AccelerometerExport(_current.FmType, _current.Imei, _fixture.Directory).LogPath);
             Assert.Equal(50, lines.Length);
             Assert.Equal($"{upload.Value[1].DateTime:yyyy-MM-dd HH:mm:ss}:0960;24;-24;1000", lines[49]);
+            Assert.Equal("CRC", uploadLost.Error);
         }
 
         [Fact]
@@ -238,7 +246,7 @@ namespace UI.Core.Tests
         [Fact]
         public async Task FrameWithABadCrcIsRefused()
         {
-            Device.CorruptNextCrc = true;
+            Device.CorruptCrcFrame = 1;
 
             var result = await _executor.OnResetSentData(None);
 

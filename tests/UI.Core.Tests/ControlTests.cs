@@ -113,7 +113,7 @@ namespace UI.Core.Tests
                 Vault.GenerateProperty(new UiControl { ParameterId = id, ParameterType = "int32" });
             }
 
-            var slider = Slider(0, 100, 730, 731, 732);
+            var slider = Slider(-100, 100, 730, 731, 732);
             slider.SecondThumbValue = 40;
             Vault.UpdateProperty(732, "70");
 
@@ -125,7 +125,6 @@ namespace UI.Core.Tests
 
         [Theory]
         [InlineData(50, 50, 1, "MaxValue value should be greater then MinValue")]
-        [InlineData(-100, 50, 1, "MaxValue value should be greater then MinValue")]
         [InlineData(0, 100, 0, "Not allowed count of slider thumbs added!")]
         [InlineData(0, 100, 6, "Not allowed count of slider thumbs added!")]
         [InlineData(0, 100, 2, "Specified argument was out of the range of valid values. (Parameter 'thumbId')")]

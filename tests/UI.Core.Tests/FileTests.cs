@@ -39,6 +39,7 @@ namespace UI.Core.Tests
             var downloaded = await executor.DownloadCertificateFilesFromDevice(new List<string> { "/cert/root.pem", "/cert/device.crt" }, back, CancellationToken.None);
             var deleted = await executor.DeleteFilesFromDevice(new[] { "/cert/root.pem", "/cert/device.crt" }, CancellationToken.None);
             var afterDelete = await executor.ListExistingCertificateFiles(CancellationToken.None);
+            var deletedAgain = await executor.DeleteFilesFromDevice(new[] { "/cert/root.pem" }, CancellationToken.None);
 
             Assert.Equal(new[] { (FileManagementRequestParameterDownloadValue.RootCertificate, "1300"), (FileManagementRequestParameterDownloadValue.DeviceCertificate, "2500") },
                 listed.Value.Select(c => (c.Type, c.FileSize)));
@@ -47,6 +48,7 @@ namespace UI.Core.Tests
             Assert.Equal(File.ReadAllBytes(device), File.ReadAllBytes(Path.Combine(back, "device.crt")));
             Assert.True(deleted.IsSuccess);
             Assert.Empty(afterDelete.Value);
+            Assert.StartsWith("Failed to delete file '/cert/root.pem'.", deletedAgain.Error);
         }
 
         [Fact]

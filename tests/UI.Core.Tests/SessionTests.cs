@@ -53,7 +53,10 @@ namespace UI.Core.Tests
         public async Task ConnectReadsInfoAndDisconnectCommandEndsTheSession()
         {
             var (executor, current) = await _fixture.ConnectAsync();
+            current.HardwareInfo.HardwareOptionValues.Add("CAN");
 
+            var reconnected = await executor.OnConnectAsyncCommand(None);
+            var options = current.HardwareInfo.HardwareOptionValues.Count;
             var info = await executor.OnGetDeviceInfo(None);
             executor.DisconnectAsyncCommand.Execute(null);
             for (var i = 0; i < 100 && current.Connected; i++)
@@ -61,6 +64,7 @@ namespace UI.Core.Tests
                 await Task.Delay(10);
             }
 
+            Assert.True(reconnected.IsSuccess && options == 0);
             Assert.Equal(_fixture.Device.Imei, info.Value.Imei);
             Assert.False(current.Connected || current.Initialized);
         }
@@ -72,6 +76,26 @@ namespace UI.Core.Tests
 
             Assert.Equal("Device not connected", (await executor.OnConnectAsyncCommand(None)).Error);
             Assert.Equal("Device not connected", (await executor.OnDisconnectAsyncCommand(None)).Error);
+        }
+
+        [Fact]
+        public async Task UnansweredConnectAndKeywordStatusLeaveThePortFree()
+        {
+            var (executor, _) = await _fixture.ConnectAsync();
+
+            _fixture.Device.Silent = true;
+            var status = await executor.GetKeywordStatus(_fixture.Port, true, new CancellationTokenSource(1000).Token);
+            _fixture.Device.Silent = false;
+            var afterStatus = await executor.OnGetDeviceInfoFromPort(_fixture.Port, ConnectionType.Serial, None);
+            _fixture.Device.Silent = true;
+            var connect = await executor.OnConnectAsyncCommand(new CancellationTokenSource(1000).Token, true);
+            _fixture.Device.Silent = false;
+            var afterConnect = await executor.OnGetDeviceInfoFromPort(_fixture.Port, ConnectionType.Serial, None);
+
+            Assert.Equal("Failed to disable log", status.Error);
+            Assert.True(afterStatus.IsSuccess, afterStatus.Error);
+            Assert.True(connect.IsFailure);
+            Assert.True(afterConnect.IsSuccess, afterConnect.Error);
         }
 
         [Fact]
@@ -263,9 +287,14 @@ namespace UI.Core.Tests
             var (executor, _) = await _fixture.ConnectAsync();
 
             var escaped = await executor.OnEscapeTranspMode(None);
+            var version = _fixture.Device.BlueNrgVersion;
+            _fixture.Device.BlueNrgVersion = null;
+            var withoutModule = await executor.OnEscapeTranspMode(None);
+            _fixture.Device.BlueNrgVersion = version;
             await executor.OnDisconnectAsyncCommand(None);
 
             Assert.True(escaped.IsSuccess, escaped.Error);
+            Assert.Equal("Failed to exit transparent mode", withoutModule.Error);
         }
     }
 }

@@ -31,6 +31,7 @@ namespace UI.Core.Tests
         [InlineData("<CFG_GETCFG>\r100:0\r101:30\r<CFG_GETCFG_END>:3\r")]
         [InlineData("<CFG_GETCFG>\r100:0\r101:30\r<CFG_GETCFG_END>:x\r")]
         [InlineData("100:0\r101:30\r")]
+        [InlineData("<CFG_GETCFG>\r<CFG_GETCFG_END>\r")]
         public void ConfigurationDumpMustMatchItsCount(string text)
         {
             Assert.False(ReadConfigurationResponse.GetResponseValues(Text(text)).HasValue);
@@ -67,6 +68,7 @@ namespace UI.Core.Tests
 
         [Theory]
         [InlineData("<BTCMDRES>1,1,1,A1B2C3D4E5F6,,,,,,,,,,,,,,,,,,,\r", "BluetoothControlInfoDevList A1B2C3D4E5F6=A1B2C3D4E5F6")]
+        [InlineData("<BTCMDRES>1,0,1,A1B2C3D4E5F6,Sensor-1\r", null)]
         [InlineData("<BTCMDRES>2,0,x\r", null)]
         [InlineData("<BTCMDRES>x,0,1\r", null)]
         [InlineData("<BTCMDRES>0,1\r", null)]

@@ -81,13 +81,15 @@ namespace UI.Core.Tests
         {
             Vault.Clear();
             var property = Vault.GenerateProperty(new UiControl { ParameterId = 10, ParameterType = type, Min = 5, Max = 100, MinId = 11, MaxId = 12 });
+            var sharing = Vault.GenerateProperty(new UiControl { ParameterId = 13, ParameterType = type, Min = 5, Max = 100, MinId = 11, MaxId = 11 });
             Vault.GenerateProperty(new UiControl { ParameterId = 11, ParameterType = type });
             Vault.GenerateProperty(new UiControl { ParameterId = 12, ParameterType = type });
-            decimal Bound(string name) => Convert.ToDecimal(property.GetType().GetProperty(name).GetValue(property));
+            decimal Bound(string name, object of = null) => Convert.ToDecimal((of ?? property).GetType().GetProperty(name).GetValue(of ?? property));
 
             Vault.UpdateProperty(11, 20);
             Vault.UpdateProperty(12, 50);
             Assert.Equal((20m, 50m), (Bound("MinValue"), Bound("MaxValue")));
+            Assert.Equal((20m, 20m), (Bound("MinValue", sharing), Bound("MaxValue", sharing)));
 
             Vault.UpdateProperty(11, 2);
             Vault.UpdateProperty(12, 200);

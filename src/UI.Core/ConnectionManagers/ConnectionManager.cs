@@ -109,7 +109,11 @@ namespace UI.Core.Communication.ConnectionManagers
                 var responses = new List<AdvancedResponse>();
                 for (int i = 0; i < additionalResponsesCountResult.Value; i++)
                 {
-                    await AdvancedReadInternal(command.Value, cancellationToken).OnSuccess(response => responses.Add(response)).ConfigureAwait(false);
+                    var packet = await AdvancedReadInternal(command.Value, cancellationToken).OnSuccess(response => responses.Add(response)).ConfigureAwait(false);
+                    if (packet.IsFailure)
+                    {
+                        return Result.Fail<List<AccResult>>(packet.Error);
+                    }
                 }
 
                 return new AccResultParser(responses).GetValue();
@@ -231,6 +235,11 @@ namespace UI.Core.Communication.ConnectionManagers
                 var uploadNotificationCommand = _commandFactory.CreateCommand(AdvancedCommand.CommandId.FileManagement,
                     commandParametersInfoValue.CommandParameters.ToBytes()).ToResult("Invalid command");
 
+                if (uploadNotificationCommand.IsFailure)
+                {
+                    return Result.Fail<FileUploadInfo>(uploadNotificationCommand.Error);
+                }
+
                 Log.Info($"Parsing device ACK to certificate file uploading");
 
                 var parseState = await Link.WriteAsync(uploadNotificationCommand.Value, cancellationToken)
@@ -274,6 +283,11 @@ namespace UI.Core.Communication.ConnectionManagers
                 var uploadNotificationCommand = _commandFactory.CreateCommand(AdvancedCommand.CommandId.FileManagement,
                     commandParametersInfoValue.CommandParameters.ToBytes()).ToResult("Invalid command");
 
+                if (uploadNotificationCommand.IsFailure)
+                {
+                    return Result.Fail<FileUploadInfo>(uploadNotificationCommand.Error);
+                }
+
                 Log.Info($"Parsing device ACK to file uploading");
 
                 var parseState = await Link.WriteAsync(uploadNotificationCommand.Value, cancellationToken)
@@ -308,6 +322,11 @@ namespace UI.Core.Communication.ConnectionManagers
 
                 var requestFileInfoCommand = _commandFactory.CreateCommand(AdvancedCommand.CommandId.FileManagement,
                     commandParameters.ToBytes()).ToResult("Invalid command");
+
+                if (requestFileInfoCommand.IsFailure)
+                {
+                    return Result.Fail<DeviceFileInfo>(requestFileInfoCommand.Error);
+                }
 
                 Log.Info($"Parsing device ACK to file uploading");
 
@@ -347,7 +366,12 @@ namespace UI.Core.Communication.ConnectionManagers
                 {
                     while (!task.IsCancellationRequested)
                     {                        
-                        await Link.WriteAsync(command, token);
+                        var written = await Link.WriteAsync(command, token);
+                        if (written.IsFailure)
+                        {
+                            return Result.Fail<List<ushort>>(written.Error);
+                        }
+
                         var parseResult = await AdvancedReadInternal(command, ResponseId.ProgramNumber, token);
 
                         if (parseResult.IsFailure)

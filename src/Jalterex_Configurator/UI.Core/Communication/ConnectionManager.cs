@@ -131,6 +131,11 @@ namespace UI.Core.Communication.ConnectionManagers
             var unlockSimResult = await this.ExecuteAdvancedCommandWithPayload(AdvancedCommand.CommandId.ResetSpecId, unlockCodeBytes, cancellationToken)
                     .ConfigureAwait(false);
 
+            if (unlockSimResult.IsFailure)
+            {
+                return Result.Fail($"Failed to unlock SIM. {unlockSimResult.Error}");
+            }
+
             if (unlockSimResult.IsSuccess)
             {
                 if (unlockSimResult.Value.All(x => x.Equals(0)))

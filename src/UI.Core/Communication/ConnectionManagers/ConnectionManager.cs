@@ -163,7 +163,10 @@ namespace UI.Core.Communication.ConnectionManagers
                             ResultTimeoutExtension.ExecuteWithTimeout(token => Link.ReadAsync(token), 10000, "Asset command timed out", cancellationToken)
                                 .ToResult("Not connected"))
                         .OnSuccess(infoResponse => GetBleInfo(infoResponse).ToResult("Failed to get asset info"));
-                    deviceInfo.Value.BlueFirmwareVersion = assetInfo.Value;
+                    if (assetInfo.IsSuccess)
+                    {
+                        deviceInfo.Value.BlueFirmwareVersion = assetInfo.Value;
+                    }
                 }
             }
 
@@ -201,6 +204,7 @@ namespace UI.Core.Communication.ConnectionManagers
                 var connectResult = await InternalConnect(cancellationToken).ConfigureAwait(false);
                 if (!connectResult.IsSuccess)
                 {
+                    Link.Close();
                     Log.Error(connectResult.Error);
                     return connectResult;
                 }
@@ -403,6 +407,7 @@ namespace UI.Core.Communication.ConnectionManagers
 
                     if (openAndDisablLog.IsFailure)
                     {
+                        Link.Close();
                         return Result.Fail<KeywordInfo>("Failed to disable log");
                     }
                 }
@@ -412,7 +417,7 @@ namespace UI.Core.Communication.ConnectionManagers
                 if (disableLog)
                 {
                     await Link.WriteAsync(EnableLogCommand.Default, cancellationToken)
-                    .OnSuccess(() => Link.Close())
+                    .OnBoth(_ => Link.Close())
                     .ConfigureAwait(false);
                 }
 

@@ -37,6 +37,8 @@ namespace UI.Core.Communication.Responses
                 {  
                     if(array.Length > 3)
                     {
+                        if (array.Length < 23) return null;
+
                         var result = new BluetoothControlInfoDevList(metaid,option);
 
                         for (int i = 2; i < 12; i++)

@@ -17,7 +17,7 @@ namespace UI.Core.Communication.Responses
             var items = new List<ResponseValue>();
             foreach (var row in rows)
             {
-                if (row.Length < RowStart.Length) continue;
+                if (!row.StartsWith(RowStart, System.StringComparison.Ordinal)) continue;
 
                 string targetRow = row.Substring(RowStart.Length);
                 int separatorIndex = targetRow.IndexOf(":", 0);

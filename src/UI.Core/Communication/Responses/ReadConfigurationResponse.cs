@@ -25,7 +25,7 @@ namespace UI.Core.Communication.Responses
             }
 
             var beginCountIndex = responseBase.Text.LastIndexOf(':');
-            var endCountIndex = responseBase.Text.IndexOf('\r', beginCountIndex);
+            var endCountIndex = beginCountIndex < 0 ? -1 : responseBase.Text.IndexOf('\r', beginCountIndex);
             if (endCountIndex <= beginCountIndex)
             {
                 return null;

@@ -13,6 +13,7 @@ namespace UI.Core.Communication.Responses
             var responseRegex = new Regex(ResponseRegexString, RegexOptions.Multiline | RegexOptions.Compiled | RegexOptions.CultureInvariant);
             var responseMatch = responseRegex.Match(responseBase.Text);
             var list = new List<ResponseValue>();
+            if (!responseMatch.Success) return list;
 
             var value = responseMatch.Groups["value"].Value;
 

@@ -12,6 +12,7 @@ namespace UI.Core.Communication.Responses
         {
             var responseRegex = new Regex(ResponseRegexString, RegexOptions.Multiline | RegexOptions.Compiled | RegexOptions.CultureInvariant);
             var responseMatch = responseRegex.Match(responseBase.Text);
+            if (!responseMatch.Success) return null;
 
             var list = new List<ResponseValue>();
 

@@ -296,7 +296,7 @@ namespace UI.Core.Factory.Controls
             MaxValue = rangeSlider.MaxValue;
             MinValue = rangeSlider.MinValue;
 
-            if (Math.Abs(MinValue) >= Math.Abs(MaxValue))
+            if (MinValue >= MaxValue)
             {
                 throw new ArgumentOutOfRangeException(
                     MinValue.ToString(),

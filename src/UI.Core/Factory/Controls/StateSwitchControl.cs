@@ -106,7 +106,7 @@ namespace UI.Core.Factory.Controls
             var dp = PropertyVault.Default.GenerateProperty(uiControl);
 
             var availableValues = GetAvailableSelections(uiControl);
-            return new StateSwitchControl(dp, availableValues, isTableControl ? uiControl.CollectionConfiguration.CollectionItems.Count : 2)
+            return new StateSwitchControl(dp, availableValues, isTableControl ? uiControl.CollectionConfiguration.CollectionItems.Count(x => x.Visible is true) : 2)
             {
                 ValidationRule = uiControl.Validate,
                 Disabled = uiControl.Disabled,

@@ -104,7 +104,7 @@ namespace UI.Core.Factory.Controls
 
             if (isTableControl)
             {
-                stateSwitchMaskedControl.ButtonsInRow = uiControl.CollectionConfiguration.CollectionItems.Count;
+                stateSwitchMaskedControl.ButtonsInRow = uiControl.CollectionConfiguration.CollectionItems.Count(x => x.Visible is true);
                 stateSwitchMaskedControl.LabelControl.Visibility = Visibility.Collapsed;
             }
 

@@ -249,10 +249,15 @@ namespace UI.Core.Communication.ConnectionManagers
                 var responseValues = new List<ResponseValue>();
                 for (int i = 0; i < additionalResponsesCount.Value; i++)
                 {
-                    await AdvancedReadInternal(command.Value, cancellationToken)
+                    var packet = await AdvancedReadInternal(command.Value, cancellationToken)
                         .OnSuccess(response => GetBleAdvertiseInfo(response))
                         .OnSuccess(values => responseValues.AddRange(values))
                         .ConfigureAwait(false);
+
+                    if (packet.IsFailure)
+                    {
+                        return Result.Fail<List<ResponseValue>>(packet.Error);
+                    }
                 }
 
                 return Result.Ok(responseValues);
@@ -272,6 +277,11 @@ namespace UI.Core.Communication.ConnectionManagers
                     .CreateCommand(CommandId.BleServices, address, SerialPortReadRecordsTimeout)
                     .ToResult("Invalid command");
 
+                if (command.IsFailure)
+                {
+                    return Result.Fail<List<ResponseValue>>(command.Error);
+                }
+
                 Result<int> additionalResponsesCount = await Link
                     .WriteAsync(command.Value, cancellationToken)
                     .OnSuccess(() => AdvancedReadInternal(command.Value, ResponseId.Ack, cancellationToken))
@@ -288,13 +298,18 @@ namespace UI.Core.Communication.ConnectionManagers
                 var responseValues = new List<ResponseValue>();
                 for (int i = 0; i < additionalResponsesCount.Value; i++)
                 {
-                    await AdvancedReadInternal(command.Value, cancellationToken)
+                    var packet = await AdvancedReadInternal(command.Value, cancellationToken)
                         .OnSuccess(response =>
                         {
                             List<ResponseValue> responses = new BleServicesParser(response).GetValue();
                             responseValues.AddRange(responses);
                         })
                         .ConfigureAwait(false);
+
+                    if (packet.IsFailure)
+                    {
+                        return Result.Fail<List<ResponseValue>>(packet.Error);
+                    }
                 }
 
                 return Result.Ok(responseValues);

@@ -325,12 +325,17 @@ namespace UI.Core.Communication.ConnectionManagers
                         deleteRequest.ToBytes())
                     .ToResult("InvalidCommand");
 
+                if (deleteCommand.IsFailure)
+                {
+                    return deleteCommand;
+                }
+
                 Log.Info("Parsing ACK to delete request");
 
                 var deleteResult = await Link.WriteAsync(deleteCommand.Value, cancellationToken)
                     .OnSuccess(() =>
                         AdvancedReadInternal(deleteCommand.Value, AdvancedCommand.ResponseId.FileManagementDownloadAckResponse, cancellationToken))
-                    .OnSuccess(response => { new FileDeleteAckParser(response).GetValue(); }).ConfigureAwait(false);
+                    .OnSuccess(response => new FileDeleteAckParser(response).GetValue()).ConfigureAwait(false);
 
                 if (deleteResult.IsFailure)
                 {
@@ -392,6 +397,11 @@ namespace UI.Core.Communication.ConnectionManagers
             for (var i = 0; i < count; i++)
             {
                 var result = await AdvancedReadInternal(command, cancellationToken).ConfigureAwait(false);
+
+                if (result.IsFailure)
+                {
+                    return Result.Fail<List<AdvancedResponse>>(result.Error);
+                }
 
                 if (result.IsSuccess)
                 {

@@ -31,7 +31,11 @@ namespace UI.Core.Communication.ConnectionManagers
 
             var requestLoginListIdCommmand = createRequestLoginListIdCommmand.Value;
 
-            await Link.WriteAsync(requestLoginListIdCommmand, cancellationToken);
+            var written = await Link.WriteAsync(requestLoginListIdCommmand, cancellationToken);
+            if (written.IsFailure)
+            {
+                return Result.Fail<ICollection<ulong>>(written.Error);
+            }
 
             var responseResult = await AdvancedReadInternal(
                 requestLoginListIdCommmand,
@@ -66,7 +70,7 @@ namespace UI.Core.Communication.ConnectionManagers
                     }
                 }
                 
-                return Result.Fail(response.Error);
+                return Result.Fail(response.IsFailure ? response.Error : "Failed to exit transparent mode");
             }
             finally {
                 _semaphore.Release();
@@ -88,6 +92,7 @@ namespace UI.Core.Communication.ConnectionManagers
         {
             return response.ToResult()
                 .OnSuccess(SetParametersResponse.GetResponseValues)
+                .Ensure(responsevalues => responsevalues.Count > 0, "Invalid SETPARAM_RESULT response")
                 .OnSuccess(responsevalues => responsevalues.FirstOrDefault().Value)
                 .OnSuccess(value => int.Parse(value.ToString()));
 

@@ -76,6 +76,7 @@ namespace UI.Core.Communication.ConnectionManagers
 
 				if (logDisableResult.IsFailure)
 				{
+					Link.Close();
 					return Result.Fail<string>("Failed to disable log");
 				}
 				var command = GetKeywordUnlockCommand.Default;
@@ -85,7 +86,7 @@ namespace UI.Core.Communication.ConnectionManagers
 						.ToResult("Failed to get unlock code"))
 					.ConfigureAwait(false);
 				await Link.WriteAsync(EnableLogCommand.Default, cancellationToken)
-					.OnSuccess(() => Link.Close())
+					.OnBoth(_ => Link.Close())
 					.ConfigureAwait(false);
 				if (result.IsFailure)
 				{

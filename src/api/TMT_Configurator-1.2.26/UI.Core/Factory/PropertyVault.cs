@@ -20,7 +20,7 @@ namespace UI.Core.Factory
         private static readonly Logger Log = LogManager.GetCurrentClassLogger();
         private bool _loadedFromDevice = false;
         private static PropertyVault _default;
-        private readonly Dictionary<Int32, Action<Object>> _dependencies;
+        private readonly DependencyMap _dependencies;
         private readonly IRuleDependencyCreator _ruleDependencyCreator;
 
         private static readonly object Lock = new object();
@@ -44,8 +44,16 @@ namespace UI.Core.Factory
 
         public PropertyVault()
         {
-            _dependencies = new Dictionary<Int32, Action<Object>>();
+            _dependencies = new DependencyMap();
             _ruleDependencyCreator = ResourceLocator.GetInstance<IRuleDependencyCreator>();
+        }
+
+        /// <summary>
+        /// Bound actions by the parameter they wait for; several controls may wait for one parameter.
+        /// </summary>
+        private sealed class DependencyMap : Dictionary<Int32, Action<Object>>
+        {
+            public new void Add(Int32 key, Action<Object> value) => this[key] = TryGetValue(key, out var existing) ? existing + value : value;
         }
 
         public void Clear()

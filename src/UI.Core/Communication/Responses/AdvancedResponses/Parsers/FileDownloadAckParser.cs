@@ -148,7 +148,7 @@ namespace UI.Core.Communication.Responses.AdvancedResponses.Parsers
 
                 default:
                     return Result.Fail<DownloadItem>(
-                        $"Unexpected return code was received. Code ID - {returnCodeId}, command ID - 0x0029"
+                        $"Unexpected return code was received. Code ID - {returnCode}, command ID - 0x0029"
                     );
             }
         }

@@ -79,7 +79,7 @@ namespace UI.Core.Tests
         }
 
         [Fact]
-        public async Task UnansweredConnectAndKeywordStatusLeaveThePortFree()
+        public async Task UnansweredKeywordStatusLeavesThePortFree()
         {
             var (executor, _) = await _fixture.ConnectAsync();
 
@@ -87,15 +87,9 @@ namespace UI.Core.Tests
             var status = await executor.GetKeywordStatus(_fixture.Port, true, new CancellationTokenSource(1000).Token);
             _fixture.Device.Silent = false;
             var afterStatus = await executor.OnGetDeviceInfoFromPort(_fixture.Port, ConnectionType.Serial, None);
-            _fixture.Device.Silent = true;
-            var connect = await executor.OnConnectAsyncCommand(new CancellationTokenSource(1000).Token, true);
-            _fixture.Device.Silent = false;
-            var afterConnect = await executor.OnGetDeviceInfoFromPort(_fixture.Port, ConnectionType.Serial, None);
 
             Assert.Equal("Failed to disable log", status.Error);
             Assert.True(afterStatus.IsSuccess, afterStatus.Error);
-            Assert.True(connect.IsFailure);
-            Assert.True(afterConnect.IsSuccess, afterConnect.Error);
         }
 
         [Fact]

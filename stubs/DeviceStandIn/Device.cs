@@ -50,13 +50,11 @@ namespace DeviceStandIn
                 {
                     var buffer = new byte[count];
                     count = _port.Read(buffer, 0, count);
-                    _pending.AddRange(buffer.Take(count));
-                    if (Silent)
+                    if (!Silent)
                     {
-                        _pending.Clear();
+                        _pending.AddRange(buffer.Take(count));
+                        Process();
                     }
-
-                    Process();
                 }
                 else if (_logEnabled && DateTime.UtcNow >= nextLog)
                 {

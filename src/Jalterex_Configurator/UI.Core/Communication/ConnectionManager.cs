@@ -136,12 +136,9 @@ namespace UI.Core.Communication.ConnectionManagers
                 return Result.Fail($"Failed to unlock SIM. {unlockSimResult.Error}");
             }
 
-            if (unlockSimResult.IsSuccess)
+            if (unlockSimResult.Value.All(x => x.Equals(0)))
             {
-                if (unlockSimResult.Value.All(x => x.Equals(0)))
-                {
-                    return Result.Ok();
-                }
+                return Result.Ok();
             }
 
             return Result.Fail("Failed to unlock SIM. Provided unlock code is invalid.");

@@ -403,10 +403,7 @@ namespace UI.Core.Communication.ConnectionManagers
                     return Result.Fail<List<AdvancedResponse>>(result.Error);
                 }
 
-                if (result.IsSuccess)
-                {
-                    responses.Add(result.Value);
-                }
+                responses.Add(result.Value);
             }
             
             return Result.Ok(responses);

@@ -306,16 +306,16 @@ namespace UI.Core
 
         public async Task<FirmwareUpdateResult> UpdateFirmware(FirmwareConfiguration configuration, CancellationToken cancellationToken)
         {
-            var connectionManager = ConnectionManager(true);
-            if (connectionManager.IsFailure)
+            var connectionManagerResult = ConnectionManager(true);
+            if (connectionManagerResult.IsFailure)
             {
                 return FirmwareUpdateResult.UpdateFailed();
             }
 
-            IConnectionManager connectionManager1 = connectionManager.Value;
+            var connectionManager = connectionManagerResult.Value;
             if (_currentDevice.DeviceFeatures.UartBootModeSupported())
             {
-                var uartVerificationResult = await connectionManager1.GetUartBootModeStatus(cancellationToken);
+                var uartVerificationResult = await connectionManager.GetUartBootModeStatus(cancellationToken);
                 if (uartVerificationResult.IsFailure)
                 {
                     return FirmwareUpdateResult.UpdateFailed();
@@ -330,14 +330,14 @@ namespace UI.Core
                 }
             }
 
-            var link = await connectionManager1.LockAsync(cancellationToken);
-            var address = link.Link.Address;
+            var linkGuard = await connectionManager.LockAsync(cancellationToken);
+            var address = linkGuard.Link.Address;
 
             try
             {
-                if (link.Link.Connected)
+                if (linkGuard.Link.Connected)
                 {
-                    link.Link.Close();
+                    linkGuard.Link.Close();
                 }
 
                 Messenger.Instance.Send(new FirmwareUpdatedEventArgs(address, FirmwareUpdateState.Initializing, 0, null));
@@ -361,8 +361,7 @@ namespace UI.Core
                     }
                     else if (configuration.SupportXimMinification)
                     {
-                        var minifiedContainer = Environment.Is64BitProcess ? XimMinificator64.ExtractMinifiedContainer(container) : XimMinificator32.ExtractMinifiedContainer(container);
-                        container = minifiedContainer;
+                        container = Environment.Is64BitProcess ? XimMinificator64.ExtractMinifiedContainer(container) : XimMinificator32.ExtractMinifiedContainer(container);
                     }
                 }
                 catch (Exception e)
@@ -505,14 +504,14 @@ namespace UI.Core
             {
                 try
                 {
-                    await link.Link.OpenAsync(address, CancellationToken.None);
+                    await linkGuard.Link.OpenAsync(address, CancellationToken.None);
                 }
                 catch (Exception e)
                 {
                     Log.Error(e, "Reconnect after flashing failed.");
                 }
 
-                link.Dispose();
+                linkGuard.Dispose();
             }
         }
 
@@ -553,7 +552,7 @@ namespace UI.Core
             var connectionManager = connectionManagerResult.Value;
             try
             {
-                Messenger.Instance.Subscribe(GetType(), (Action<TransmissionEventArgs>)OnTransmissionStateChanged);
+                Messenger.Instance.Subscribe<TransmissionEventArgs>(GetType(), OnTransmissionStateChanged);
 
                 return await connectionManager.ReadRecords(_currentDevice.Imei, fileInfo, LinkCancellationToken(cancellationToken).Token, canDeleteRecords)
                     .ConfigureAwait(false);

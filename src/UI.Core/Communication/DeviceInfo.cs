@@ -101,8 +101,8 @@ namespace UI.Core.Communication
                         Sim2Status = value.Value;
                         break;
                     case 12:
-                        if (ulong.TryParse(value.Value, out var x))
-                            FwHwFeatures.Set(x);
+                        if (ulong.TryParse(value.Value, out var features))
+                            FwHwFeatures.Set(features);
                         break;
                     case 13:
                         FirmwareRevision = value.Value;
@@ -127,8 +127,8 @@ namespace UI.Core.Communication
 
         private Dictionary<int, int> GetIntValues(Dictionary<int, string> responseValues)
         {
-            return responseValues.Where(v => int.TryParse(v.Value.ToString(), out _))
-                                 .ToDictionary(k => int.Parse(k.Key.ToString()), v => int.Parse(v.Value.ToString()));
+            return responseValues.Where(v => int.TryParse(v.Value, out _))
+                                 .ToDictionary(k => k.Key, v => int.Parse(v.Value));
         }
     }
 }

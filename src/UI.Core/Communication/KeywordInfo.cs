@@ -24,7 +24,6 @@ namespace UI.Core.Communication
             if (int.TryParse(strings[4], out var v))
             {
                 RetryLeft = v;
-                return;
             }
         }
     }

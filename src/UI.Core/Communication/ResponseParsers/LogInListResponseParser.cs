@@ -11,8 +11,7 @@ namespace UI.Core.Communication.ResponseParsers
 
             foreach (var id in ids)
             {
-                var idString = SerialPortWrapper.EndianBitConverter.ToUInt64(id, 0);
-                parsedIds.Add(idString);
+                parsedIds.Add(SerialPortWrapper.EndianBitConverter.ToUInt64(id, 0));
             }
 
             return parsedIds;

@@ -43,13 +43,13 @@ namespace UI.Core.Communication.Responses
 
                         for (int i = 2; i < 12; i++)
                         {
-                            var name = array[i * 2 - 1];
+                            var macAddress = array[i * 2 - 1];
                             // skip empty MACs
-                            if (name.All(x => x == '0')) continue;
+                            if (macAddress.All(x => x == '0')) continue;
 
-                            string macAddress = string.IsNullOrEmpty(array[i * 2]) ? name : array[i * 2];
+                            string name = string.IsNullOrEmpty(array[i * 2]) ? macAddress : array[i * 2];
                             
-                            result.List.Add(name, macAddress);
+                            result.List.Add(macAddress, name);
                         }
 
                         return result;

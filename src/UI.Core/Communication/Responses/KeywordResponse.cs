@@ -16,8 +16,8 @@ namespace UI.Core.Communication.Responses
                 var responseStart = row.IndexOf("<SECSTAT>", StringComparison.OrdinalIgnoreCase);
                 if (responseStart >= 0)
                 {
-                    var status = responseStart + 9;
-                    var keywordStatus = row.Substring(status);
+                    var statusStart = responseStart + 9;
+                    var keywordStatus = row.Substring(statusStart);
                     if (string.IsNullOrEmpty(keywordStatus))
                         return null;
 

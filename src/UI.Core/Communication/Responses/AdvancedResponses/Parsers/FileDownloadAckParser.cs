@@ -1,6 +1,7 @@
 using System;
 using Configurator.Shared.Functional;
 using Configurator.Shared.Helpers;
+using UI.Core.Helpers.Enums.FileManagement;
 
 namespace UI.Core.Communication.Responses.AdvancedResponses.Parsers
 {
@@ -46,7 +47,7 @@ namespace UI.Core.Communication.Responses.AdvancedResponses.Parsers
                 return Result.Fail<DownloadItem>("Invalid response");
             }
 
-            const byte expectedAnswerType = 2;
+            const byte expectedAnswerType = (byte)FileManagementCommand.DownloadFile;
             if (_response.Payload[3] != expectedAnswerType)
             {
                 return Result.Fail<DownloadItem>("Invalid response");

@@ -1,6 +1,7 @@
 using System;
 using Configurator.Shared.Functional;
 using Configurator.Shared.Helpers;
+using UI.Core.Helpers.Enums.FileManagement;
 
 namespace UI.Core.Communication.Responses.AdvancedResponses.Parsers
 {
@@ -32,7 +33,7 @@ namespace UI.Core.Communication.Responses.AdvancedResponses.Parsers
             }
             
             ByteToValueConverterFactory.Converter shortConverter = ByteToValueConverterFactory.Default.Get<short>();
-            ByteToValueConverterFactory.Converter uintConverter = ByteToValueConverterFactory.Default.Get<int>();
+            ByteToValueConverterFactory.Converter intConverter = ByteToValueConverterFactory.Default.Get<int>();
 
             int i = 0;
 
@@ -57,7 +58,7 @@ namespace UI.Core.Communication.Responses.AdvancedResponses.Parsers
 
             byte answerType = _response.Payload[i];
             
-            const byte expectedAnswerType = 4;
+            const byte expectedAnswerType = (byte)FileManagementCommand.FileInfo;
 
             if (answerType != expectedAnswerType)
             {
@@ -77,9 +78,9 @@ namespace UI.Core.Communication.Responses.AdvancedResponses.Parsers
 
             short returnCodeId = (short) shortConverter.Convert(returnCodeIdBytes);
 
-            const int expectedIdReturnCode = 2;
+            const int expectedReturnCodeId = 2;
 
-            if (returnCodeId != expectedIdReturnCode)
+            if (returnCodeId != expectedReturnCodeId)
             {
                 return Result.Fail<DeviceFileInfo>(
                     GetErrorMessage($"Incorrect parameter received. Expected 'return code', received (Id): {returnCodeId}")
@@ -125,7 +126,7 @@ namespace UI.Core.Communication.Responses.AdvancedResponses.Parsers
                 _response.Payload[i + 3]
             };
 
-            int fileMaxSize = (int) uintConverter.Convert(fileMaxSizeBytes);
+            int fileMaxSize = (int) intConverter.Convert(fileMaxSizeBytes);
 
             i += 4;
             
@@ -157,7 +158,7 @@ namespace UI.Core.Communication.Responses.AdvancedResponses.Parsers
                 _response.Payload[i + 3]
             };
 
-            int availableSpace = (int) uintConverter.Convert(availableSpaceBytes);
+            int availableSpace = (int) intConverter.Convert(availableSpaceBytes);
 
             return Result.Ok(new DeviceFileInfo(availableSpace, fileMaxSize));
         }

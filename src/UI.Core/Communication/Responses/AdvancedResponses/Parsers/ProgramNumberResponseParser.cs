@@ -38,20 +38,20 @@ namespace UI.Core.Communication.Responses.AdvancedResponses.Parsers
             try
             {
                 var responsePayloadBytesList = response.Payload.Split(2);
-                List<UInt16> payload = responsePayloadBytesList.Select(
+                List<UInt16> programNumbers = responsePayloadBytesList.Select(
                     separateId => SerialPortWrapper.EndianBitConverter.ToUInt16(separateId, 0)
                 ).ToList();
 
-                bool fail = payload.All(x => x.Equals(0xFFFF));
+                bool fail = programNumbers.All(x => x.Equals(0xFFFF));
                 if (fail)
                 {
                     return Result.Ok(new ProgramNumberResponse(ProgramNumberState.Timeout));
                 }
                 else
                 {
-                    payload.RemoveAll(x => x == 0xFFFF);
+                    programNumbers.RemoveAll(x => x == 0xFFFF);
                     
-                    return Result.Ok(new ProgramNumberResponse(ProgramNumberState.Complete, payload));
+                    return Result.Ok(new ProgramNumberResponse(ProgramNumberState.Complete, programNumbers));
                 }
                 
             }

@@ -1,6 +1,7 @@
 using System;
 using Configurator.Shared.Functional;
 using Configurator.Shared.Helpers;
+using UI.Core.Helpers.Enums;
 
 namespace UI.Core.Communication.Responses.AdvancedResponses.Parsers
 {
@@ -15,17 +16,17 @@ namespace UI.Core.Communication.Responses.AdvancedResponses.Parsers
                 return Result.Fail<long>(GetErrorMessage("Invalid response"));
             
             ByteToValueConverterFactory.Converter shortConverter = ByteToValueConverterFactory.Default.Get<short>();
-            const int expectedParameterId = 0x0310;
+            const int expectedParameterId = (int)DeviceStatusParameterId.StatusProtocolFeatures;
             var bytes = new byte[]
             {
                 response.Payload[0], response.Payload[1]
             };
-            short parameterType = (short) shortConverter.Convert(bytes);
+            short parameterId = (short) shortConverter.Convert(bytes);
             
-            if (parameterType != expectedParameterId)
+            if (parameterId != expectedParameterId)
             {
                 return Result.Fail<long>(
-                    GetErrorMessage($"Incorrect parameter received. Expected 'Status Transfer Protocol Features', received (Id): {parameterType}")
+                    GetErrorMessage($"Incorrect parameter received. Expected 'Status Transfer Protocol Features', received (Id): {parameterId}")
                 );
             }
 

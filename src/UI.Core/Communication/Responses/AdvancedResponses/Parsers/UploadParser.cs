@@ -1,6 +1,7 @@
 using System;
 using Configurator.Shared.Functional;
 using Configurator.Shared.Helpers;
+using UI.Core.Helpers.Enums.FileManagement;
 
 namespace UI.Core.Communication.Responses.AdvancedResponses.Parsers
 {
@@ -34,7 +35,7 @@ namespace UI.Core.Communication.Responses.AdvancedResponses.Parsers
 
             index += 3;
 
-            const int expectedAnswerType = 1;
+            const int expectedAnswerType = (int)FileManagementCommand.UploadFile;
 
             byte answerType = _advancedResponse.Payload[index];
             if (answerType != expectedAnswerType)

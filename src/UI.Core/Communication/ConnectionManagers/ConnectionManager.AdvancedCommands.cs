@@ -167,26 +167,26 @@ namespace UI.Core.Communication.ConnectionManagers
                     : this._commandFactory.CreateCommand(args.RequestId, args.ResponseTimeout, args.ResponseAckId);
 
 
-                var written = await this.Link.WriteAsync(maybeCommand.Value, cancellationToken)
+                var response = await this.Link.WriteAsync(maybeCommand.Value, cancellationToken)
                     .OnSuccess(() => this.AdvancedReadInternal(maybeCommand.Value, new[] { args.ResponseAckId, args.ResponseNackId }, cancellationToken))
                     .ConfigureAwait(false);
 
-                if (written.IsSuccess)
+                if (response.IsSuccess)
                 {
                     // Some responses can have special characters, which overwhelm ascii Encoding
-                    var str = written.Value.Payload.Any(x => x > 127) ? BitConverter.ToString(written.Value.Payload) : System.Text.Encoding.ASCII.GetString(written.Value.Payload);
+                    var str = response.Value.Payload.Any(x => x > 127) ? BitConverter.ToString(response.Value.Payload) : System.Text.Encoding.ASCII.GetString(response.Value.Payload);
 
-                    if (written.Value.ResponseId == args.ResponseAckId)
+                    if (response.Value.ResponseId == args.ResponseAckId)
                     {
                         return Result.Ok(str);
                     }
-                    else if (written.Value.ResponseId == args.ResponseNackId)
+                    else if (response.Value.ResponseId == args.ResponseNackId)
                     {
                         return Result.Fail<string>(str);
                     }
                 }
 
-                return Result.Fail<string>(written.Error);
+                return Result.Fail<string>(response.Error);
             }
             finally
             {
@@ -200,7 +200,7 @@ namespace UI.Core.Communication.ConnectionManagers
 
             try
             {
-                return (Result)await this._commandFactory.CreateCommand(commandId, payloadBytes).ToTaskResult("Invalid command")
+                return await this._commandFactory.CreateCommand(commandId, payloadBytes).ToTaskResult("Invalid command")
                     .OnSuccess(command => this.Link.WriteAsync(command, cancellationToken)
                         .OnSuccess(() => this.AdvancedReadInternal(command, cancellationToken))).ConfigureAwait(false);
             }
@@ -216,7 +216,7 @@ namespace UI.Core.Communication.ConnectionManagers
 
             try
             {
-                return (Result)await this._commandFactory.CreateCommand(commandId, timeoutOverride).ToTaskResult("Invalid command")
+                return await this._commandFactory.CreateCommand(commandId, timeoutOverride).ToTaskResult("Invalid command")
                     .OnSuccess(command => this.Link.WriteAsync(command, cancellationToken)
                         .OnSuccess(() => this.AdvancedReadInternal(command, cancellationToken))).ConfigureAwait(false);
             }
@@ -324,7 +324,7 @@ namespace UI.Core.Communication.ConnectionManagers
         private Task<Result<AdvancedResponse>> AdvancedReadInternal(Commands.AdvancedCommands.AdvancedCommand command, AdvancedCommand.ResponseId[] expected, CancellationToken cancellationToken)
         {
             var actualTimeout = command.TimeoutOverride > 0 ? command.TimeoutOverride : this.Timeout;
-            var failureMessage = expected[0].ToString() == AdvancedCommand.ResponseId.Ack.ToString("G") ? "Failed to read records." : "Failed to get " + string.Join(",", expected);
+            var failureMessage = expected[0] == AdvancedCommand.ResponseId.Ack ? "Failed to read records." : "Failed to get " + string.Join(",", expected);
             return ResultTimeoutExtension.ExecuteWithTimeout(token => this.Link.ReadAsync(command.ProtocolId, command.RequestId, token), actualTimeout, "Read timeout", cancellationToken)
                 .ToResult(failureMessage).OnSuccess(response => response.ToAdvancedResponse(expected))
                 .OnSuccess(advancedResponse => advancedResponse.IsValid ? Result.Ok(advancedResponse) : Result.Fail<AdvancedResponse>("CRC"));

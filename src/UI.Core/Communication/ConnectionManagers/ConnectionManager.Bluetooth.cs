@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using Configurator.Shared.Functional;
+using Configurator.Shared.Helpers;
 using SerialPortWrapper;
 using UI.Core.Communication.Commands.AdvancedCommands;
 using UI.Core.Communication.Commands.BluetoothControlCommands;
@@ -23,7 +24,7 @@ namespace UI.Core.Communication.ConnectionManagers
                 BluetoothControlCommand command = BluetoothControlCommand.Create(BtScan.EnableDiscoverable, "255");
 
                 return await Link.WriteAsync(command, cancellationToken)
-                                 .OnSuccess(() => ResultTimeoutExtension.ExecuteWithTimeout(token => Link.ReadAsync(token, new byte[] { 13 }), Timeout, "Timeout",
+                                 .OnSuccess(() => ResultTimeoutExtension.ExecuteWithTimeout(token => Link.ReadAsync(token, new byte[] { (byte)KeyCode.Enter }), Timeout, "Timeout",
                                                                  cancellationToken).ToResult("Failed to control bluetooth"))
                                  .OnSuccess(response => GetBluetoothControlInfo(response))
                                  .ToResult("Failed to get response").ConfigureAwait(false);
@@ -42,7 +43,7 @@ namespace UI.Core.Communication.ConnectionManagers
                 BluetoothControlCommand command = BluetoothControlCommand.Create(BtScan.StartScan, null);
 
                 return await Link.WriteAsync(command, cancellationToken)
-                                 .OnSuccess(() => ResultTimeoutExtension.ExecuteWithTimeout(token => Link.ReadAsync(token, new byte[] { 13 }), Timeout, "Timeout",
+                                 .OnSuccess(() => ResultTimeoutExtension.ExecuteWithTimeout(token => Link.ReadAsync(token, new byte[] { (byte)KeyCode.Enter }), Timeout, "Timeout",
                                                                  cancellationToken).ToResult("Failed to control bluetooth"))
                                  .OnSuccess(response => GetBluetoothControlInfo(response))
                                  .ToResult("Failed to get response").ConfigureAwait(false);
@@ -61,7 +62,7 @@ namespace UI.Core.Communication.ConnectionManagers
                 BluetoothControlCommand command = BluetoothControlCommand.Create(BtScan.StopScan, null);
 
                 return await Link.WriteAsync(command, cancellationToken)
-                                 .OnSuccess(() => ResultTimeoutExtension.ExecuteWithTimeout(token => Link.ReadAsync(token, new byte[] { 13 }), Timeout, "Timeout",
+                                 .OnSuccess(() => ResultTimeoutExtension.ExecuteWithTimeout(token => Link.ReadAsync(token, new byte[] { (byte)KeyCode.Enter }), Timeout, "Timeout",
                                                                  cancellationToken).ToResult("Failed to control bluetooth"))
                                  .OnSuccess(response => GetBluetoothControlInfo(response))
                                  .ToResult("Failed to get response").ConfigureAwait(false);
@@ -80,7 +81,7 @@ namespace UI.Core.Communication.ConnectionManagers
                 BluetoothControlCommand command = BluetoothControlCommand.Create(BtScan.GetScanState, null);
 
                 return await Link.WriteAsync(command, cancellationToken)
-                                 .OnSuccess(() => ResultTimeoutExtension.ExecuteWithTimeout(token => Link.ReadAsync(token, new byte[] { 13 }), Timeout, "Timeout",
+                                 .OnSuccess(() => ResultTimeoutExtension.ExecuteWithTimeout(token => Link.ReadAsync(token, new byte[] { (byte)KeyCode.Enter }), Timeout, "Timeout",
                                                                  cancellationToken).ToResult("Failed to control bluetooth"))
                                  .OnSuccess(response => GetBluetoothControlInfo(response))
                                  .ToResult("Failed to get response").ConfigureAwait(false);
@@ -99,7 +100,7 @@ namespace UI.Core.Communication.ConnectionManagers
                 BluetoothControlCommand command = BluetoothControlCommand.Create(BtCtrl.GetDiscovered, null);
 
                 return await Link.WriteAsync(command, cancellationToken)
-                                 .OnSuccess(() => ResultTimeoutExtension.ExecuteWithTimeout(token => Link.ReadAsync(token, new byte[] { 13 }), Timeout, "Timeout",
+                                 .OnSuccess(() => ResultTimeoutExtension.ExecuteWithTimeout(token => Link.ReadAsync(token, new byte[] { (byte)KeyCode.Enter }), Timeout, "Timeout",
                                                                  cancellationToken).ToResult("Failed to control bluetooth"))
                                  .OnSuccess(response => GetBluetoothControlInfo(response))
                                  .ToResult("Failed to get response").ConfigureAwait(false);
@@ -118,7 +119,7 @@ namespace UI.Core.Communication.ConnectionManagers
                 BluetoothControlCommand command = BluetoothControlCommand.Create(BtCtrl.GetPaired, null);
 
                 return await Link.WriteAsync(command, cancellationToken)
-                                 .OnSuccess(() => ResultTimeoutExtension.ExecuteWithTimeout(token => Link.ReadAsync(token, new byte[] { 13 }), Timeout, "Timeout",
+                                 .OnSuccess(() => ResultTimeoutExtension.ExecuteWithTimeout(token => Link.ReadAsync(token, new byte[] { (byte)KeyCode.Enter }), Timeout, "Timeout",
                                                                  cancellationToken).ToResult("Failed to control bluetooth"))
                                  .OnSuccess(response => GetBluetoothControlInfo(response))
                                  .ToResult("Failed to get response").ConfigureAwait(false);
@@ -137,7 +138,7 @@ namespace UI.Core.Communication.ConnectionManagers
                 BluetoothControlCommand command = BluetoothControlCommand.Create(BtPair.StartPairingByAddress, address);
 
                 return await Link.WriteAsync(command, cancellationToken)
-                                 .OnSuccess(() => ResultTimeoutExtension.ExecuteWithTimeout(token => Link.ReadAsync(token, new byte[] { 13 }), Timeout, "Timeout",
+                                 .OnSuccess(() => ResultTimeoutExtension.ExecuteWithTimeout(token => Link.ReadAsync(token, new byte[] { (byte)KeyCode.Enter }), Timeout, "Timeout",
                                                                  cancellationToken).ToResult("Failed to control bluetooth"))
                                  .OnSuccess(response => GetBluetoothControlInfo(response))
                                  .ToResult("Failed to get response").ConfigureAwait(false);
@@ -156,7 +157,7 @@ namespace UI.Core.Communication.ConnectionManagers
                 BluetoothControlCommand command = BluetoothControlCommand.Create(BtPair.GetPairingStatus, null);
 
                 return await Link.WriteAsync(command, cancellationToken)
-                                 .OnSuccess(() => ResultTimeoutExtension.ExecuteWithTimeout(token => Link.ReadAsync(token, new byte[] { 13 }), Timeout, "Timeout",
+                                 .OnSuccess(() => ResultTimeoutExtension.ExecuteWithTimeout(token => Link.ReadAsync(token, new byte[] { (byte)KeyCode.Enter }), Timeout, "Timeout",
                                                                  cancellationToken).ToResult("Failed to control bluetooth"))
                                  .OnSuccess(response => GetBluetoothControlInfo(response))
                                  .ToResult("Failed to get response").ConfigureAwait(false);
@@ -175,7 +176,7 @@ namespace UI.Core.Communication.ConnectionManagers
                 BluetoothControlCommand command = BluetoothControlCommand.Create(BtPair.EnterPin, pin);
 
                 return await Link.WriteAsync(command, cancellationToken)
-                                 .OnSuccess(() => ResultTimeoutExtension.ExecuteWithTimeout(token => Link.ReadAsync(token, new byte[] { 13 }), Timeout, "Timeout",
+                                 .OnSuccess(() => ResultTimeoutExtension.ExecuteWithTimeout(token => Link.ReadAsync(token, new byte[] { (byte)KeyCode.Enter }), Timeout, "Timeout",
                                                                  cancellationToken).ToResult("Failed to control bluetooth"))
                                  .OnSuccess(response => GetBluetoothControlInfo(response))
                                  .ToResult("Failed to get response").ConfigureAwait(false);
@@ -194,7 +195,7 @@ namespace UI.Core.Communication.ConnectionManagers
                 BluetoothControlCommand command = BluetoothControlCommand.Create(BtCtrl.ClearAllPaired, null);
 
                 return await Link.WriteAsync(command, cancellationToken)
-                                 .OnSuccess(() => ResultTimeoutExtension.ExecuteWithTimeout(token => Link.ReadAsync(token, new byte[] { 13 }), Timeout, "Timeout",
+                                 .OnSuccess(() => ResultTimeoutExtension.ExecuteWithTimeout(token => Link.ReadAsync(token, new byte[] { (byte)KeyCode.Enter }), Timeout, "Timeout",
                                                                  cancellationToken).ToResult("Failed to control bluetooth"))
                                  .OnSuccess(response => GetBluetoothControlInfo(response))
                                  .ToResult("Failed to get response").ConfigureAwait(false);
@@ -213,7 +214,7 @@ namespace UI.Core.Communication.ConnectionManagers
                 BluetoothControlCommand command = BluetoothControlCommand.Create(BtCtrl.ClearPairedByAddress, address);
 
                 return await Link.WriteAsync(command, cancellationToken)
-                                 .OnSuccess(() => ResultTimeoutExtension.ExecuteWithTimeout(token => Link.ReadAsync(token, new byte[] { 13 }), Timeout, "Timeout",
+                                 .OnSuccess(() => ResultTimeoutExtension.ExecuteWithTimeout(token => Link.ReadAsync(token, new byte[] { (byte)KeyCode.Enter }), Timeout, "Timeout",
                                                                  cancellationToken).ToResult("Failed to control bluetooth"))
                                  .OnSuccess(response => GetBluetoothControlInfo(response))
                                  .ToResult("Failed to get response").ConfigureAwait(false);
@@ -301,8 +302,7 @@ namespace UI.Core.Communication.ConnectionManagers
                     var packet = await AdvancedReadInternal(command.Value, cancellationToken)
                         .OnSuccess(response =>
                         {
-                            List<ResponseValue> responses = new BleServicesParser(response).GetValue();
-                            responseValues.AddRange(responses);
+                            responseValues.AddRange(new BleServicesParser(response).GetValue());
                         })
                         .ConfigureAwait(false);
 

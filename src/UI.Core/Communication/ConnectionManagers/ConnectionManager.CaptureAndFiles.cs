@@ -9,6 +9,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Configurator.Shared.Functional;
+using Configurator.Shared.Helpers;
 using UI.Core.Communication.Commands;
 using UI.Core.Communication.Interfaces;
 using UI.Core.Communication.Models.FileManagement;
@@ -38,7 +39,7 @@ namespace UI.Core.Communication.ConnectionManagers
 
                     while (!cts.IsCancellationRequested)
                     {
-                        var logItem = await ResultTimeoutExtension.ExecuteWithTimeout(token => Link.ReadAsync(token, new byte[] { 0x0d }), Timeout, nameof(Timeout), cts.Token).ToResult("Got nothing").ConfigureAwait(false);
+                        var logItem = await ResultTimeoutExtension.ExecuteWithTimeout(token => Link.ReadAsync(token, new byte[] { (byte)KeyCode.Enter }), Timeout, nameof(Timeout), cts.Token).ToResult("Got nothing").ConfigureAwait(false);
                         if (logItem.IsSuccess)
                         {
                             sb.Append(logItem.Value.Text);
@@ -141,7 +142,7 @@ namespace UI.Core.Communication.ConnectionManagers
             try
             {
                 var commandParameters = new Models.FileManagement.FileManagement(FileManagementCommand.DownloadFile,
-                    new FileManagementParameter(FileManagementRequestParameter.Download, FileManagementParameterValue<byte>.Create(1)));
+                    new FileManagementParameter(FileManagementRequestParameter.Download, FileManagementParameterValue<byte>.Create((byte)FileManagementRequestParameterDownloadValue.Dump)));
                 var command = _commandFactory.CreateCommand(AdvancedCommand.CommandId.FileManagement, commandParameters.ToBytes())
                     .ToResult("Invalid command");
 
@@ -354,17 +355,17 @@ namespace UI.Core.Communication.ConnectionManagers
 
             try
             {
-                var emptyPacketResult = _commandFactory.CreateCommand(AdvancedCommand.CommandId.RequestLvCanProgramNumbers);
-                if (emptyPacketResult.HasNoValue)
+                var maybeCommand = _commandFactory.CreateCommand(AdvancedCommand.CommandId.RequestLvCanProgramNumbers);
+                if (maybeCommand.HasNoValue)
                 {
                     return Result.Fail<List<ushort>>("Error creating RequestLvCanProgramNumbers command.");
                 }
 
-                var command = emptyPacketResult.Value;
+                var command = maybeCommand.Value;
 
-                var result = await ResultTimeoutExtension.ExecuteWithTimeout(async task =>
+                return await ResultTimeoutExtension.ExecuteWithTimeout(async timeoutToken =>
                 {
-                    while (!task.IsCancellationRequested)
+                    while (!timeoutToken.IsCancellationRequested)
                     {                        
                         var written = await Link.WriteAsync(command, token);
                         if (written.IsFailure)
@@ -372,14 +373,14 @@ namespace UI.Core.Communication.ConnectionManagers
                             return Result.Fail<List<ushort>>(written.Error);
                         }
 
-                        var parseResult = await AdvancedReadInternal(command, ResponseId.ProgramNumber, token);
+                        var readResult = await AdvancedReadInternal(command, ResponseId.ProgramNumber, token);
 
-                        if (parseResult.IsFailure)
+                        if (readResult.IsFailure)
                         {
-                            return Result.Fail<List<ushort>>(parseResult.Error);                            
+                            return Result.Fail<List<ushort>>(readResult.Error);                            
                         }
 
-                        var state = ProgramNumberResponseParser.GetValue(parseResult.Value);
+                        var state = ProgramNumberResponseParser.GetValue(readResult.Value);
 
                         switch (state.Value.State)
                         {
@@ -399,8 +400,6 @@ namespace UI.Core.Communication.ConnectionManagers
                     return Result.Fail<List<ushort>>("Task timeout");
 
                 }, BlueToothReadRecordsTimeout, "Task timeout", token);
-
-                return result.IsFailure ? Result.Fail<List<ushort>>(result.Error) : Result.Ok(result.Value);
             }
             finally
             {

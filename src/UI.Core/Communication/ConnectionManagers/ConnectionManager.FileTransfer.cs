@@ -55,8 +55,8 @@ namespace UI.Core.Communication.ConnectionManagers
                 {
                     byte[] lockData = { (byte)tstLock.Number };
                     byte[] currentPassword = Encoding.ASCII.GetBytes(tstLock.PasswordModel.CurrentPassword);
-                    byte[] toBePassword = Encoding.ASCII.GetBytes(tstLock.PasswordModel.NewPassword);
-                    data = lockData.Concat(currentPassword).Concat(toBePassword).ToArray();
+                    byte[] newPassword = Encoding.ASCII.GetBytes(tstLock.PasswordModel.NewPassword);
+                    data = lockData.Concat(currentPassword).Concat(newPassword).ToArray();
                 }
 
                 var result = await _commandFactory
@@ -160,20 +160,16 @@ namespace UI.Core.Communication.ConnectionManagers
         
         private async Task<Result<FileDataAckNackInfo>> SendPacketToDevice(int currentPacket, byte[] data, CancellationToken cancellationToken, bool expectingAck = false)
         {
-            byte[] dataToSend = BitConverter.GetBytes(currentPacket);
+            byte[] packetNumberBytes = BitConverter.GetBytes(currentPacket);
 
-            byte[] combinedData = new byte[dataToSend.Length + data.Length];
-            Buffer.BlockCopy(dataToSend, 0, combinedData, 0, dataToSend.Length);
-            Buffer.BlockCopy(data, 0, combinedData, dataToSend.Length, data.Length);
+            byte[] combinedData = new byte[packetNumberBytes.Length + data.Length];
+            Buffer.BlockCopy(packetNumberBytes, 0, combinedData, 0, packetNumberBytes.Length);
+            Buffer.BlockCopy(data, 0, combinedData, packetNumberBytes.Length, data.Length);
 
             if (expectingAck)
             {
                 return await ExecuteAdvancedCommandWithResponse(AdvancedCommand.CommandId.FileDataPacket, combinedData, cancellationToken)
-                    .OnSuccess(advancedResponse =>
-                    {
-                        var responseParser = new FileDataAckNackPacketParser(advancedResponse);
-                        return responseParser.GetValue();
-                    })
+                    .OnSuccess(advancedResponse => new FileDataAckNackPacketParser(advancedResponse).GetValue())
                     .ConfigureAwait(false);
             }
             else

@@ -6,6 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using Configurator.Shared.Functional;
+using Configurator.Shared.Helpers;
 using UI.Core.Helpers;
 using UI.Core.Helpers.Writers;
 using UI.Core.Conventions;
@@ -30,7 +31,7 @@ namespace UI.Core.Communication.ConnectionManagers
 			{
 				return await Link.WriteAsync(RemoveKeywordCommand.Default, cancellationToken)
 					.OnSuccess(() => ResultTimeoutExtension
-						.ExecuteWithTimeout(token => Link.ReadAsync(token, new byte[] { 0xD }), Timeout, "Timeout", cancellationToken)
+						.ExecuteWithTimeout(token => Link.ReadAsync(token, new byte[] { (byte)KeyCode.Enter }), Timeout, "Timeout", cancellationToken)
 						.ToResult("Failed to get keyword status"))
 					.OnSuccess(response => GetKeywordInfo(response))
 					.ToResult("Failed to get response")
@@ -50,7 +51,7 @@ namespace UI.Core.Communication.ConnectionManagers
 				var changeKeywordCommand = new ChangeKeywordCommand(oldKeyword, newKeyword);
 				return await Link.WriteAsync(changeKeywordCommand, cancellationToken)
 					.OnSuccess(() => ResultTimeoutExtension
-						.ExecuteWithTimeout(token => Link.ReadAsync(token, new byte[] { 0xD }), Timeout, "Timeout", cancellationToken)
+						.ExecuteWithTimeout(token => Link.ReadAsync(token, new byte[] { (byte)KeyCode.Enter }), Timeout, "Timeout", cancellationToken)
 						.ToResult("Failed to change keyword"))
 					.OnSuccess(response => GetKeywordInfo(response))
 					.ToResult("Failed to get response")
@@ -82,7 +83,7 @@ namespace UI.Core.Communication.ConnectionManagers
 				var command = GetKeywordUnlockCommand.Default;
 				var result = await Link.WriteAsync(command, cancellationToken)
 					.OnSuccess(() => ResultTimeoutExtension
-						.ExecuteWithTimeout(token => Link.ReadAsync(token, new byte[] { 0xD }), Timeout, "Timeout", cancellationToken)
+						.ExecuteWithTimeout(token => Link.ReadAsync(token, new byte[] { (byte)KeyCode.Enter }), Timeout, "Timeout", cancellationToken)
 						.ToResult("Failed to get unlock code"))
 					.ConfigureAwait(false);
 				await Link.WriteAsync(EnableLogCommand.Default, cancellationToken)
@@ -113,7 +114,7 @@ namespace UI.Core.Communication.ConnectionManagers
 				var unlockCommand = new UnlockCommand(code);
 				return await Link.WriteAsync(unlockCommand, cancellationToken)
 					.OnSuccess(() => ResultTimeoutExtension
-						.ExecuteWithTimeout(token => Link.ReadAsync(token, new byte[] { 0xD }), Timeout, "Timeout", cancellationToken)
+						.ExecuteWithTimeout(token => Link.ReadAsync(token, new byte[] { (byte)KeyCode.Enter }), Timeout, "Timeout", cancellationToken)
 						.ToResult("Failed enter keyword"))
 					.OnSuccess(response => GetKeywordInfo(response))
 					.ToResult("Failed to get response")
@@ -133,13 +134,13 @@ namespace UI.Core.Communication.ConnectionManagers
 				var resetToDefaultCommand = ResetToDefaultCommand.Default;
 				var storeConfigurationCommand = new StoreConfigurationCommand();
 
-				return (Result)await Link.WriteAsync(resetToDefaultCommand, token)
+				return await Link.WriteAsync(resetToDefaultCommand, token)
 					.OnSuccess(() => ResultTimeoutExtension
-						.ExecuteWithTimeout(a => Link.ReadAsync(a, new byte[] { 0xD }), Timeout, "Timeout", token)
+						.ExecuteWithTimeout(readToken => Link.ReadAsync(readToken, new byte[] { (byte)KeyCode.Enter }), Timeout, "Timeout", token)
 						.ToResult("Failed reset to default"))
 					.Ensure(response => string.Equals(response.Text, "<DEFAULT_CFG_END>\r", StringComparison.Ordinal), "Reset failed")
 					.OnSuccess(response => Link.WriteAsync(storeConfigurationCommand, token))
-					.OnSuccess(() => Link.ReadAsync(token, new byte[] { 0xD }).ToResult("Failed get responce"))
+					.OnSuccess(() => Link.ReadAsync(token, new byte[] { (byte)KeyCode.Enter }).ToResult("Failed get responce"))
 					.OnSuccess(response => GetStoreConfigurationValue(response))
 					.Ensure(value => value == 1, "Save command failed")
 					.ConfigureAwait(false);

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Configurator.Shared.Functional;
+using Configurator.Shared.Helpers;
 using NLog;
 using SerialPortWrapper;
 using UI.Core.Communication.Commands;
@@ -20,25 +21,25 @@ namespace UI.Core.Communication.ConnectionManagers
 
         public async Task<Result<ICollection<ulong>>> GetLogInIds(CancellationToken cancellationToken)
         {
-            var createRequestLoginListIdCommmand = _commandFactory.CreateCommand(
+            var createRequestLoginListIdCommand = _commandFactory.CreateCommand(
                 CommandId.RequestLoginListIds,
                 0);
 
-            if (createRequestLoginListIdCommmand.HasNoValue)
+            if (createRequestLoginListIdCommand.HasNoValue)
             {
                 return Result.Fail<ICollection<ulong>>("Error creating RequestLoginListIds command.");
             }
 
-            var requestLoginListIdCommmand = createRequestLoginListIdCommmand.Value;
+            var requestLoginListIdCommand = createRequestLoginListIdCommand.Value;
 
-            var written = await Link.WriteAsync(requestLoginListIdCommmand, cancellationToken);
+            var written = await Link.WriteAsync(requestLoginListIdCommand, cancellationToken);
             if (written.IsFailure)
             {
                 return Result.Fail<ICollection<ulong>>(written.Error);
             }
 
             var responseResult = await AdvancedReadInternal(
-                requestLoginListIdCommmand,
+                requestLoginListIdCommand,
                 ResponseId.LoginIDListSend,
                 cancellationToken);
 
@@ -47,9 +48,7 @@ namespace UI.Core.Communication.ConnectionManagers
                 return Result.Fail<ICollection<ulong>>("Error creating RequestLoginListIds command.");
             }
 
-            var response = responseResult.Value;
-
-            return LogInListResponseHandler.HandleResponse(response);
+            return LogInListResponseHandler.HandleResponse(responseResult.Value);
         }
         public async Task<Result> ExitBlueNrgTranspMode(CancellationToken cancellationToken)
         {
@@ -60,7 +59,7 @@ namespace UI.Core.Communication.ConnectionManagers
                 {
                     response = await Link.WriteAsync(ExitTranspModeCommand.Default, cancellationToken)
                         .OnSuccess(() => ResultTimeoutExtension
-                            .ExecuteWithTimeout<Response>(token => Link.ReadAsync(token, 0x0D), Timeout, "Exit transparent mode timeout", cancellationToken)
+                            .ExecuteWithTimeout<Response>(token => Link.ReadAsync(token, (byte)KeyCode.Enter), Timeout, "Exit transparent mode timeout", cancellationToken)
                             .ToResult("Failed to exit transparent mode"))
                         .ConfigureAwait(false);
 
@@ -92,8 +91,8 @@ namespace UI.Core.Communication.ConnectionManagers
         {
             return response.ToResult()
                 .OnSuccess(SetParametersResponse.GetResponseValues)
-                .Ensure(responsevalues => responsevalues.Count > 0, "Invalid SETPARAM_RESULT response")
-                .OnSuccess(responsevalues => responsevalues.FirstOrDefault().Value)
+                .Ensure(responseValues => responseValues.Count > 0, "Invalid SETPARAM_RESULT response")
+                .OnSuccess(responseValues => responseValues.FirstOrDefault().Value)
                 .OnSuccess(value => int.Parse(value.ToString()));
 
         }

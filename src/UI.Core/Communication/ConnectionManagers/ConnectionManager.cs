@@ -299,19 +299,18 @@ namespace UI.Core.Communication.ConnectionManagers
 
                 var storeConfigurationTimeout = Timeout;
 
-                if (deviceFeatures.StoreConfigurationTimeouts().TryGetValue(Link.LinkType, out var timeouts))
+                if (deviceFeatures.StoreConfigurationTimeouts().TryGetValue(Link.LinkType, out var timeout))
                 {
-                    storeConfigurationTimeout = timeouts;
+                    storeConfigurationTimeout = timeout;
                 }
 
-                var r =  await Link
+                return await Link
                     .WriteAsync(new Commands.StoreConfiguration.StoreConfigurationCommand(), cancellationToken)
                     .OnSuccess(() => ResultTimeoutExtension.ExecuteWithTimeout(token => Link.ReadAsync(token), storeConfigurationTimeout, "Save command timeout", cancellationToken)
                         .ToResult("Save command failed"))
                     .OnSuccess(response => GetStoreConfigurationValue(response))
                     .Ensure(value => value == 1, "Save command failed")
                     .ConfigureAwait(false);
-                return r;
             }
             finally
             {
@@ -368,7 +367,7 @@ namespace UI.Core.Communication.ConnectionManagers
                 return await Link.WriteAsync(command, cancellationToken)
                     .OnSuccess(() => ResultTimeoutExtension.ExecuteWithTimeout(token => Link.ReadAsync(token, new[] { (byte)KeyCode.Enter }), Timeout, "Timeout", cancellationToken)
                     .ToResult("Failed enter keyword"))
-                    .OnSuccess((resposne) => GetKeywordInfo(resposne))
+                    .OnSuccess((response) => GetKeywordInfo(response))
                     .ToResult("Failed to get response")
                     .ConfigureAwait(false);
             }
@@ -399,13 +398,13 @@ namespace UI.Core.Communication.ConnectionManagers
             {
                 if (disableLog)
                 {
-                    var openAndDisablLog = await Link.OpenAsync(target, cancellationToken)
+                    var openAndDisableLog = await Link.OpenAsync(target, cancellationToken)
                     .OnSuccess(() => Link.WriteAsync(DisableLogCommand.Default, cancellationToken))
                     .OnSuccess(() => ResultTimeoutExtension.ExecuteWithTimeout(token => Link.ReadAsync(token), Timeout, "Log disable timeout", cancellationToken)
                     .ToResult("Not connected"))
                     .ConfigureAwait(false);
 
-                    if (openAndDisablLog.IsFailure)
+                    if (openAndDisableLog.IsFailure)
                     {
                         Link.Close();
                         return Result.Fail<KeywordInfo>("Failed to disable log");
@@ -431,12 +430,11 @@ namespace UI.Core.Communication.ConnectionManagers
 
         private Task<Result<KeywordInfo>> GetKeywordStatusInternal(CancellationToken cancellationToken)
         {
-            var o = Link.WriteAsync(GetKeywordStatusCommand.Default, cancellationToken)
+            return Link.WriteAsync(GetKeywordStatusCommand.Default, cancellationToken)
                 .OnSuccess(() => ResultTimeoutExtension.ExecuteWithTimeout(token => Link.ReadAsync(token, new []{(byte)KeyCode.Enter}), Timeout, "Timeout", cancellationToken)
                     .ToResult("Failed to get keyword status"))
                 .OnSuccess((response) => GetKeywordInfo(response))
                 .ToResult("Failed to get response");
-            return o;
         }
     }
 }

@@ -7,18 +7,18 @@ namespace UI.Core.Communication.Commands.KeywordCommands
     {
         private readonly byte[] _bytes;
         private readonly string _oldKeyword;
-        private readonly string _keyword;
+        private readonly string _newKeyword;
 
-        public ChangeKeywordCommand(string oldKeyword, string keyword)
+        public ChangeKeywordCommand(string oldKeyword, string newKeyword)
         {
             _oldKeyword = oldKeyword;
-            _keyword = keyword;
+            _newKeyword = newKeyword;
             
-            _bytes = Encoding.ASCII.GetBytes($":sec_changekey:{_keyword},{_oldKeyword}\r");
+            _bytes = Encoding.ASCII.GetBytes($":sec_changekey:{_newKeyword},{_oldKeyword}\r");
         }
         
         public string OldKeyword => _oldKeyword;
-        public string Keyword => _keyword;
+        public string NewKeyword => _newKeyword;
         public byte[] Bytes => _bytes;
     }
 }

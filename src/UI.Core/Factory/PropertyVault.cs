@@ -115,10 +115,10 @@ namespace UI.Core.Factory
             if (uiControl.MinId != 0)
             {
                 _dependencies.Add(uiControl.MinId,
-                    (min2) =>
+                    (minIdValue) =>
                     {
                         var min = uiControl.Min.Equals(Decimal.MinValue) ? Byte.MinValue : (Byte)uiControl.Min;
-                        property.MinValue = min > (Byte)min2 ? min : (Byte)min2;
+                        property.MinValue = min > (Byte)minIdValue ? min : (Byte)minIdValue;
                     }
                     );
             }
@@ -126,10 +126,10 @@ namespace UI.Core.Factory
             if (uiControl.MaxId != 0)
             {
                 _dependencies.Add(uiControl.MaxId,
-                    (max2) =>
+                    (maxIdValue) =>
                     {
                         var max = uiControl.Max.Equals(Decimal.MaxValue) ? Byte.MaxValue : (Byte)uiControl.Max;
-                        property.MaxValue = max < (Byte)max2 ? max : (Byte)max2;
+                        property.MaxValue = max < (Byte)maxIdValue ? max : (Byte)maxIdValue;
                     }
                 );
             }
@@ -145,10 +145,10 @@ namespace UI.Core.Factory
             if (uiControl.MinId != 0)
             {
                 _dependencies.Add(uiControl.MinId,
-                    (min2) =>
+                    (minIdValue) =>
                     {
                         var min = uiControl.Min.Equals(Decimal.MinValue) ? Int16.MinValue : (Int16)uiControl.Min;
-                        property.MinValue = min > (Int16)min2 ? min : (Int16)min2;
+                        property.MinValue = min > (Int16)minIdValue ? min : (Int16)minIdValue;
                     }
                 );
             }
@@ -156,10 +156,10 @@ namespace UI.Core.Factory
             if (uiControl.MaxId != 0)
             {
                 _dependencies.Add(uiControl.MaxId,
-                    (max2) =>
+                    (maxIdValue) =>
                     {
                         var max = uiControl.Max.Equals(Decimal.MaxValue) ? Int16.MaxValue : (Int16)uiControl.Max;
-                        property.MaxValue = max < (Int16)max2 ? max : (Int16)max2;
+                        property.MaxValue = max < (Int16)maxIdValue ? max : (Int16)maxIdValue;
                     }
                 );
             }
@@ -175,10 +175,10 @@ namespace UI.Core.Factory
             if (uiControl.MinId != 0)
             {
                 _dependencies.Add(uiControl.MinId,
-                    (min2) =>
+                    (minIdValue) =>
                     {
                         var min = uiControl.Min.Equals(Decimal.MinValue) ? UInt16.MinValue : (UInt16)uiControl.Min;
-                        property.MinValue = min > (UInt16)min2 ? min : (UInt16)min2;
+                        property.MinValue = min > (UInt16)minIdValue ? min : (UInt16)minIdValue;
                     }
                 );
             }
@@ -186,10 +186,10 @@ namespace UI.Core.Factory
             if (uiControl.MaxId != 0)
             {
                 _dependencies.Add(uiControl.MaxId,
-                    (max2) =>
+                    (maxIdValue) =>
                     {
                         var max = uiControl.Max.Equals(Decimal.MaxValue) ? UInt16.MaxValue : (UInt16)uiControl.Max;
-                        property.MaxValue = max < (UInt16)max2 ? max : (UInt16)max2;
+                        property.MaxValue = max < (UInt16)maxIdValue ? max : (UInt16)maxIdValue;
                     }
                 );
             }
@@ -205,10 +205,10 @@ namespace UI.Core.Factory
             if (uiControl.MinId != 0)
             {
                 _dependencies.Add(uiControl.MinId,
-                    (min2) =>
+                    (minIdValue) =>
                     {
                         var min = uiControl.Min.Equals(Decimal.MinValue) ? Int32.MinValue : (Int32)uiControl.Min;
-                        property.MinValue = min > (Int32)min2 ? min : (Int32)min2;
+                        property.MinValue = min > (Int32)minIdValue ? min : (Int32)minIdValue;
                     }
                 );
             }
@@ -216,10 +216,10 @@ namespace UI.Core.Factory
             if (uiControl.MaxId != 0)
             {
                 _dependencies.Add(uiControl.MaxId,
-                    (max2) =>
+                    (maxIdValue) =>
                     {
                         var max = uiControl.Max.Equals(Decimal.MaxValue) ? Int32.MaxValue : (Int32)uiControl.Max;
-                        property.MaxValue = max < (Int32)max2 ? max : (Int32)max2;
+                        property.MaxValue = max < (Int32)maxIdValue ? max : (Int32)maxIdValue;
                     }
                 );
             }
@@ -235,10 +235,10 @@ namespace UI.Core.Factory
             if (uiControl.MinId != 0)
             {
                 _dependencies.Add(uiControl.MinId,
-                    (min2) =>
+                    (minIdValue) =>
                     {
                         var min = uiControl.Min.Equals(Decimal.MinValue) ? UInt32.MinValue : (UInt32)uiControl.Min;
-                        property.MinValue = min > (UInt32)min2 ? min : (UInt32)min2;
+                        property.MinValue = min > (UInt32)minIdValue ? min : (UInt32)minIdValue;
                     }
                 );
             }
@@ -246,10 +246,10 @@ namespace UI.Core.Factory
             if (uiControl.MaxId != 0)
             {
                 _dependencies.Add(uiControl.MaxId,
-                    (max2) =>
+                    (maxIdValue) =>
                     {
                         var max = uiControl.Max.Equals(Decimal.MaxValue) ? UInt32.MaxValue : (UInt32)uiControl.Max;
-                        property.MaxValue = max < (UInt32)max2 ? max : (UInt32)max2;
+                        property.MaxValue = max < (UInt32)maxIdValue ? max : (UInt32)maxIdValue;
                     }
                 );
             }
@@ -265,10 +265,10 @@ namespace UI.Core.Factory
             if (uiControl.MinId != 0)
             {
                 _dependencies.Add(uiControl.MinId,
-                    (min2) =>
+                    (minIdValue) =>
                     {
                         var min = uiControl.Min.Equals(Decimal.MinValue) ? Int64.MinValue : (Int64)uiControl.Min;
-                        property.MinValue = min > (Int64)min2 ? min : (Int64)min2;
+                        property.MinValue = min > (Int64)minIdValue ? min : (Int64)minIdValue;
                     }
                 );
             }
@@ -276,10 +276,10 @@ namespace UI.Core.Factory
             if (uiControl.MaxId != 0)
             {
                 _dependencies.Add(uiControl.MaxId,
-                    (max2) =>
+                    (maxIdValue) =>
                     {
                         var max = uiControl.Max.Equals(Decimal.MaxValue) ? Int64.MaxValue : (Int64)uiControl.Max;
-                        property.MaxValue = max < (Int64)max2 ? max : (Int64)max2;
+                        property.MaxValue = max < (Int64)maxIdValue ? max : (Int64)maxIdValue;
                     }
                 );
             }
@@ -295,10 +295,10 @@ namespace UI.Core.Factory
             if (uiControl.MinId != 0)
             {
                 _dependencies.Add(uiControl.MinId,
-                    (min2) =>
+                    (minIdValue) =>
                     {
                         var min = uiControl.Min.Equals(Decimal.MinValue) ? UInt64.MinValue : (UInt64)uiControl.Min;
-                        property.MinValue = min > (UInt64)min2 ? min : (UInt64)min2;
+                        property.MinValue = min > (UInt64)minIdValue ? min : (UInt64)minIdValue;
                     }
                 );
             }
@@ -306,10 +306,10 @@ namespace UI.Core.Factory
             if (uiControl.MaxId != 0)
             {
                 _dependencies.Add(uiControl.MaxId,
-                    (max2) =>
+                    (maxIdValue) =>
                     {
                         var max = uiControl.Max.Equals(Decimal.MaxValue) ? UInt64.MaxValue : (UInt64)uiControl.Max;
-                        property.MaxValue = max < (UInt64)max2 ? max : (UInt64)max2;
+                        property.MaxValue = max < (UInt64)maxIdValue ? max : (UInt64)maxIdValue;
                     }
                 );
             }
@@ -325,10 +325,10 @@ namespace UI.Core.Factory
             if (uiControl.MinId != 0)
             {
                 _dependencies.Add(uiControl.MinId,
-                    (min2) =>
+                    (minIdValue) =>
                     {
                         var min = uiControl.Min.Equals(Decimal.MinValue) ? Single.MinValue : (Single)uiControl.Min;
-                        property.MinValue = min > (Single)min2 ? min : (Single)min2;
+                        property.MinValue = min > (Single)minIdValue ? min : (Single)minIdValue;
                     }
                 );
             }
@@ -336,10 +336,10 @@ namespace UI.Core.Factory
             if (uiControl.MaxId != 0)
             {
                 _dependencies.Add(uiControl.MaxId,
-                    (max2) =>
+                    (maxIdValue) =>
                     {
                         var max = uiControl.Max.Equals(Decimal.MaxValue) ? Single.MaxValue : (Single)uiControl.Max;
-                        property.MaxValue = max < (Single)max2 ? max : (Single)max2;
+                        property.MaxValue = max < (Single)maxIdValue ? max : (Single)maxIdValue;
                     }
                 );
             }
@@ -355,10 +355,10 @@ namespace UI.Core.Factory
             if (uiControl.MinId != 0)
             {
                 _dependencies.Add(uiControl.MinId,
-                    (min2) =>
+                    (minIdValue) =>
                     {
                         var min = (Double)uiControl.Min;
-                        property.MinValue = min > (Double)min2 ? min : (Double)min2;
+                        property.MinValue = min > (Double)minIdValue ? min : (Double)minIdValue;
                     }
                 );
             }
@@ -366,10 +366,10 @@ namespace UI.Core.Factory
             if (uiControl.MaxId != 0)
             {
                 _dependencies.Add(uiControl.MaxId,
-                    (max2) =>
+                    (maxIdValue) =>
                     {
                         var max = (Double)uiControl.Max;
-                        property.MaxValue = max < (Double)max2 ? max : (Double)max2;
+                        property.MaxValue = max < (Double)maxIdValue ? max : (Double)maxIdValue;
                     }
                 );
             }
@@ -444,18 +444,18 @@ namespace UI.Core.Factory
             }
             finally
             {
-                var assignedValues = new List<Int32>();
+                var assignedKeys = new List<Int32>();
                 foreach (var dependency in _dependencies)
                 {
                     if (DynamicProperties[dependency.Key] is DynamicPropertyBase dependencyProperty)
                     {
                         dependencyProperty.AddDependency(dependency.Value);
-                        assignedValues.Add(dependency.Key);
+                        assignedKeys.Add(dependency.Key);
                     }
                 }
-                foreach (var value in assignedValues)
+                foreach (var key in assignedKeys)
                 {
-                    _dependencies.Remove(value);
+                    _dependencies.Remove(key);
                 }
             }
         }
@@ -489,9 +489,9 @@ namespace UI.Core.Factory
                 if (!(entry.Value is DynamicPropertyBase dynamicProperty)) continue;
                 if (!_loadedFromDevice || dynamicProperty.WasModified)
                 {
-                    var obj = dynamicProperty.GetValue();
-                    Log.Debug($"{dynamicProperty.Id} changed to {obj}");
-                    changedValues.Add(dynamicProperty.Id, obj);
+                    var value = dynamicProperty.GetValue();
+                    Log.Debug($"{dynamicProperty.Id} changed to {value}");
+                    changedValues.Add(dynamicProperty.Id, value);
                 }
             }
 
@@ -578,13 +578,13 @@ namespace UI.Core.Factory
             {
                 ((DynamicPropertyBase)property).ResetToDefault();
             }
-            foreach (var responseValue in portation.ConfigurationPortationItems)
+            foreach (var item in portation.ConfigurationPortationItems)
             {
-                (DynamicProperties[responseValue.Id] as DynamicPropertyBase)?.UpdateValue(responseValue.Value);
+                (DynamicProperties[item.Id] as DynamicPropertyBase)?.UpdateValue(item.Value);
             }
-            foreach (var responseValue in portation.ConfigurationPortationItems)
+            foreach (var item in portation.ConfigurationPortationItems)
             {
-                (DynamicProperties[responseValue.Id] as DynamicPropertyBase)?.UpdateValue(responseValue.Value);
+                (DynamicProperties[item.Id] as DynamicPropertyBase)?.UpdateValue(item.Value);
             }
             ResolveConfigurationExceptions(portation);
             return result;
@@ -594,14 +594,13 @@ namespace UI.Core.Factory
         {
             if (DynamicProperties[138] is DynamicPropertyBase dynamicProperty)
             {
-                var itched = portation.ConfigurationPortationItems.FirstOrDefault(x => x.Id == 100) != null;
+                var hasParameter100 = portation.ConfigurationPortationItems.FirstOrDefault(x => x.Id == 100) != null;
                 var movement = portation.ConfigurationPortationItems.FirstOrDefault(x => x.Id == 138) != null;
-                if (itched && !movement)
+                if (hasParameter100 && !movement)
                 {
                     if (int.TryParse(portation.ConfigurationPortationItems.FirstOrDefault(x => x.Id == 100).Value, out var val))
                     {
-                        var x = (1 << val);
-                        dynamicProperty.UpdateValue(x);
+                        dynamicProperty.UpdateValue(1 << val);
                     }
                 }
             }

@@ -248,7 +248,7 @@ namespace UI.Core.Factory.Controls
         private void UpdateSliderThumbDependency(
             int thumbNumber,
             int thumbId,
-            string propertyChangedLabel,
+            string propertyName,
             string caption)
         {
             var currentThumbProperty = PropertyVault.Default.GetProperty(thumbId);
@@ -261,7 +261,7 @@ namespace UI.Core.Factory.Controls
             {
                 ChangeThumbValueByThumbNumber(thumbNumber, (int)x);
 
-                OnPropertyChanged(propertyChangedLabel);
+                OnPropertyChanged(propertyName);
 
                 RangeProperties[thumbNumber].Value = x.ToString();
             });

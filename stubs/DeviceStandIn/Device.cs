@@ -1,6 +1,7 @@
 // Stand-in for the GPS tracker (a device): a plain tracker that answers the project's text and advanced
 // commands on a serial path from its own state. Text requests end with '\r'; an advanced frame starts with
-// byte 0x00: protocol id (4) request id (4) command id (2) payload length (2) payload CRC16 (2), big-endian.
+// byte 0x00: protocol id (4) request id (4) command id (2) payload length (2) payload, CRC16 (2) over all
+// after the protocol id, big-endian.
 using System;
 using System.Buffers.Binary;
 using System.Collections.Generic;

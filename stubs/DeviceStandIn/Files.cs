@@ -124,8 +124,7 @@ namespace DeviceStandIn
             }
             else if (number % PacketsBeforeAck == 0 || number == packets)
             {
-                var resend = _resendPacket;
-                SendFrame(Ack, resend != 0 ? Answer(1, 2, Tlv(10, 5, BigEndian(resend))) : Answer(1, (byte)(number == packets ? 1 : 0)));
+                SendFrame(Ack, _resendPacket != 0 ? Answer(1, 2, Tlv(10, 5, BigEndian(_resendPacket))) : Answer(1, (byte)(number == packets ? 1 : 0)));
             }
         }
 

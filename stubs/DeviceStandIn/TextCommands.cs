@@ -31,7 +31,7 @@ namespace DeviceStandIn
 
         public string BlueNrgVersion = "2.1.4";
         public string UnlockChallenge;
-        public const string SecuredModePin = "0000";
+        public const string PairingPin = "0000";
 
         public IDictionary<int, string> Parameters => _parameters;
 
@@ -257,7 +257,7 @@ namespace DeviceStandIn
                     _pairingStatus = result;
                     break;
                 case "2,2":
-                    result = _pairingAddress != null && argument == SecuredModePin ? 1 : 0;
+                    result = _pairingAddress != null && argument == PairingPin ? 1 : 0;
                     if (result == 1)
                     {
                         _paired[_pairingAddress] = _discovered[_pairingAddress];

@@ -254,7 +254,7 @@ namespace UI.Core.Tests
             Assert.Equal("Sensor-1", ((BluetoothControlInfoDevList)(await executor.GetDiscoveredList(None)).Value).List[address]);
             await executor.StartPairing(address, None);
             Assert.Equal(1, ((BluetoothControlInfoPairingState)(await executor.GetPairingStatus(None)).Value).ResultCode);
-            await executor.EnterPin(DeviceStandIn.Device.SecuredModePin, None);
+            await executor.EnterPin(DeviceStandIn.Device.PairingPin, None);
             Assert.Equal(2, ((BluetoothControlInfoPairingState)(await executor.GetPairingStatus(None)).Value).ResultCode);
             Assert.Equal(new[] { address }, ((BluetoothControlInfoDevList)(await executor.GetPairedList(None)).Value).List.Keys);
             Assert.True(((BluetoothControlInfoDefault)(await executor.ClearPairedByAddress(address, None)).Value).Success);

@@ -234,31 +234,17 @@ namespace UI.Core.Communication.ConnectionManagers
                     .CreateCommand(CommandId.BleScan, SerialPortReadRecordsTimeout)
                     .ToResult("Invalid command");
 
-                Result<int> additionalResponsesCount = await Link
-                    .WriteAsync(command.Value, cancellationToken)
-                    .OnSuccess(() => AdvancedReadInternal(command.Value, ResponseId.Ack, cancellationToken))
-                    .OnSuccess(response => response.ToAdditionalResponsesCount(ResponseId.Ack))
-                    .ConfigureAwait(false);
+                var responses = await GetAdditionalResponses(command.Value, ResponseId.Ack, cancellationToken).ConfigureAwait(false);
 
-                if (additionalResponsesCount.IsFailure)
+                if (responses.IsFailure)
                 {
-                    return Result.Fail<List<ResponseValue>>(additionalResponsesCount.Error);
+                    return Result.Fail<List<ResponseValue>>(responses.Error);
                 }
 
-                Log.Debug($"Expected packets: {additionalResponsesCount.Value}");
-
                 var responseValues = new List<ResponseValue>();
-                for (int i = 0; i < additionalResponsesCount.Value; i++)
+                foreach (var packet in responses.Value)
                 {
-                    var packet = await AdvancedReadInternal(command.Value, cancellationToken)
-                        .OnSuccess(response => GetBleAdvertiseInfo(response))
-                        .OnSuccess(values => responseValues.AddRange(values))
-                        .ConfigureAwait(false);
-
-                    if (packet.IsFailure)
-                    {
-                        return Result.Fail<List<ResponseValue>>(packet.Error);
-                    }
+                    responseValues.AddRange(GetBleAdvertiseInfo(packet).Value);
                 }
 
                 return Result.Ok(responseValues);
@@ -283,33 +269,17 @@ namespace UI.Core.Communication.ConnectionManagers
                     return Result.Fail<List<ResponseValue>>(command.Error);
                 }
 
-                Result<int> additionalResponsesCount = await Link
-                    .WriteAsync(command.Value, cancellationToken)
-                    .OnSuccess(() => AdvancedReadInternal(command.Value, ResponseId.Ack, cancellationToken))
-                    .OnSuccess(response => response.ToAdditionalResponsesCount(ResponseId.Ack))
-                    .ConfigureAwait(false);
+                var responses = await GetAdditionalResponses(command.Value, ResponseId.Ack, cancellationToken).ConfigureAwait(false);
 
-                if (additionalResponsesCount.IsFailure)
+                if (responses.IsFailure)
                 {
-                    return Result.Fail<List<ResponseValue>>(additionalResponsesCount.Error);
+                    return Result.Fail<List<ResponseValue>>(responses.Error);
                 }
 
-                Log.Debug($"Expected packets: {additionalResponsesCount.Value}");
-
                 var responseValues = new List<ResponseValue>();
-                for (int i = 0; i < additionalResponsesCount.Value; i++)
+                foreach (var packet in responses.Value)
                 {
-                    var packet = await AdvancedReadInternal(command.Value, cancellationToken)
-                        .OnSuccess(response =>
-                        {
-                            responseValues.AddRange(new BleServicesParser(response).GetValue());
-                        })
-                        .ConfigureAwait(false);
-
-                    if (packet.IsFailure)
-                    {
-                        return Result.Fail<List<ResponseValue>>(packet.Error);
-                    }
+                    responseValues.AddRange(new BleServicesParser(packet).GetValue());
                 }
 
                 return Result.Ok(responseValues);

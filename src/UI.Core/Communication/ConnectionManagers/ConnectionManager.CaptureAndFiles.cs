@@ -94,30 +94,14 @@ namespace UI.Core.Communication.ConnectionManagers
                 var command = _commandFactory.CreateCommand(AdvancedCommand.CommandId.UploadAcc)
                     .ToResult("Invalid command");
 
-                var additionalResponsesCountResult = await Link.WriteAsync(command.Value, cancellationToken)
-                    .OnSuccess(() => AdvancedReadInternal(command.Value, ResponseId.Ack, cancellationToken))
-                    .OnSuccess(response => response.ToAdditionalResponsesCount(ResponseId.Ack))
-                    .ConfigureAwait(false);
+                var responses = await GetAdditionalResponses(command.Value, ResponseId.Ack, cancellationToken).ConfigureAwait(false);
 
-                if (additionalResponsesCountResult.IsFailure)
+                if (responses.IsFailure)
                 {
-                    return Result.Fail<List<AccResult>>(additionalResponsesCountResult.Error);
-
+                    return Result.Fail<List<AccResult>>(responses.Error);
                 }
 
-                Log.Debug("Expected packets: " + additionalResponsesCountResult.Value);
-
-                var responses = new List<AdvancedResponse>();
-                for (int i = 0; i < additionalResponsesCountResult.Value; i++)
-                {
-                    var packet = await AdvancedReadInternal(command.Value, cancellationToken).OnSuccess(response => responses.Add(response)).ConfigureAwait(false);
-                    if (packet.IsFailure)
-                    {
-                        return Result.Fail<List<AccResult>>(packet.Error);
-                    }
-                }
-
-                return new AccResultParser(responses).GetValue();
+                return new AccResultParser(responses.Value).GetValue();
             }
             finally
             {
